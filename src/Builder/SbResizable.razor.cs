@@ -1,0 +1,208 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
+
+namespace ValdeRa.VelneNix.Components.Builder;
+
+public partial class SbResizable : ComponentBase, IDisposable
+{
+    private ElementReference _containerRef;
+    private bool _isResizing;
+    private SbResizeDirection _resizeDirection;
+    /// <summary>
+    /// Pointer client coordinates captured when a handle is pressed.
+    /// </summary>
+    private double _startX, _startY;
+    /// <summary>
+    /// Size parameters as they were when the handle was pressed.
+    /// </summary>
+    private double _startWidth, _startHeight;
+    
+    #region Parameters
+
+    [Parameter]
+    public RenderFragment ChildContent { get; set; } = default!;
+
+    [Parameter]
+    public double Width { get; set; }
+
+    [Parameter]
+    public EventCallback<double> WidthChanged { get; set; }
+
+    [Parameter]
+    public double Height { get; set; }
+
+    [Parameter]
+    public EventCallback<double> HeightChanged { get; set; }
+
+    /// <summary>
+    /// Lower bounds default to 50 px; the maximums are unset unless given.
+    /// </summary>
+    [Parameter]
+    public double MinWidth { get; set; } = 50;
+
+    [Parameter]
+    public double MinHeight { get; set; } = 50;
+
+    [Parameter]
+    public double? MaxWidth { get; set; }
+
+    [Parameter]
+    public double? MaxHeight { get; set; }
+
+    [Parameter]
+    public bool EnableTop { get; set; } = false;
+
+    [Parameter]
+    public bool EnableRight { get; set; } = true;
+
+    [Parameter]
+    public bool EnableBottom { get; set; } = true;
+
+    [Parameter]
+    public bool EnableLeft { get; set; } = false;
+
+    [Parameter]
+    public EventCallback OnResizeStart { get; set; }
+
+    [Parameter]
+    public EventCallback OnResizeEnd { get; set; }
+
+    [Parameter]
+    public string? Class { get; set; }
+
+    #endregion
+
+    #region Rendering
+
+    /// <summary>
+    /// Edge handles render only when their edge is enabled. A corner handle renders only when both
+    /// of its adjacent edges are enabled. Each branch keeps fixed sequence numbers so the diff can
+    /// match elements across renders.
+    /// </summary>
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    {
+        __builder.OpenElement(0, "div");
+        // The resizing modifier appears only between StartResize and StopResize. A null Class
+        // leaves just a trailing space.
+        __builder.AddAttribute(1, "class", "sb-resizable " + (_isResizing ? "sb-resizable--resizing" : "") + " " + Class);
+        __builder.AddAttribute(2, "style", GetStyle());
+        __builder.AddElementReferenceCapture(3, (__value) => { _containerRef = __value; });
+        __builder.AddContent(4, ChildContent);
+        if (EnableTop)
+        {
+            __builder.OpenElement(5, "div");
+            __builder.AddAttribute(6, "class", "sb-resizable__handle sb-resizable__handle--top");
+            __builder.AddAttribute(7, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.Top)));
+            __builder.CloseElement();
+        }
+        if (EnableRight)
+        {
+            __builder.OpenElement(8, "div");
+            __builder.AddAttribute(9, "class", "sb-resizable__handle sb-resizable__handle--right");
+            __builder.AddAttribute(10, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.Right)));
+            __builder.CloseElement();
+        }
+        if (EnableBottom)
+        {
+            __builder.OpenElement(11, "div");
+            __builder.AddAttribute(12, "class", "sb-resizable__handle sb-resizable__handle--bottom");
+            __builder.AddAttribute(13, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.Bottom)));
+            __builder.CloseElement();
+        }
+        if (EnableLeft)
+        {
+            __builder.OpenElement(14, "div");
+            __builder.AddAttribute(15, "class", "sb-resizable__handle sb-resizable__handle--left");
+            __builder.AddAttribute(16, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.Left)));
+            __builder.CloseElement();
+        }
+        // Both edges must be enabled: the top-right corner resizes in both directions.
+        if (EnableTop && EnableRight)
+        {
+            __builder.OpenElement(17, "div");
+            __builder.AddAttribute(18, "class", "sb-resizable__handle sb-resizable__handle--top-right");
+            __builder.AddAttribute(19, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.TopRight)));
+            __builder.CloseElement();
+        }
+        if (EnableBottom && EnableRight)
+        {
+            __builder.OpenElement(20, "div");
+            __builder.AddAttribute(21, "class", "sb-resizable__handle sb-resizable__handle--bottom-right");
+            __builder.AddAttribute(22, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.BottomRight)));
+            __builder.CloseElement();
+        }
+        if (EnableBottom && EnableLeft)
+        {
+            __builder.OpenElement(23, "div");
+            __builder.AddAttribute(24, "class", "sb-resizable__handle sb-resizable__handle--bottom-left");
+            __builder.AddAttribute(25, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.BottomLeft)));
+            __builder.CloseElement();
+        }
+        if (EnableTop && EnableLeft)
+        {
+            __builder.OpenElement(26, "div");
+            __builder.AddAttribute(27, "class", "sb-resizable__handle sb-resizable__handle--top-left");
+            __builder.AddAttribute(28, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.TopLeft)));
+            __builder.CloseElement();
+        }
+        __builder.CloseElement();
+    }
+    /// <summary>
+    /// A zero or negative size emits no declaration, leaving that dimension to CSS or the content.
+    /// Example: Width 200, Height 0 gives "width: 200px".
+    /// </summary>
+    private string GetStyle()
+    {
+        var styles = new List<string>();
+        
+        if (Width > 0) styles.Add($"width: {Width}px");
+        if (Height > 0) styles.Add($"height: {Height}px");
+        
+        return string.Join("; ", styles);
+    }
+
+    /// <summary>
+    /// Records the pointer position and the current Width/Height parameters at mouse-down, so later
+    /// movement can be measured from this snapshot.
+    /// </summary>
+    private async Task StartResize(MouseEventArgs e, SbResizeDirection direction)
+    {
+        _isResizing = true;
+        _resizeDirection = direction;
+        _startX = e.ClientX;
+        _startY = e.ClientY;
+        _startWidth = Width;
+        _startHeight = Height;
+        
+        // Raised after the snapshot is stored, so a handler that reads IsResizing already sees
+        // true.
+        await OnResizeStart.InvokeAsync();
+    }
+
+    #endregion
+
+    public bool IsResizing => _isResizing;
+
+    /// <summary>
+    /// The guard makes repeated calls raise OnResizeEnd only once. StateHasChanged is needed
+    /// because this may be called from outside a component event, and the resizing class must be
+    /// removed.
+    /// </summary>
+    public async Task StopResize()
+    {
+        if (_isResizing)
+        {
+            _isResizing = false;
+            await OnResizeEnd.InvokeAsync();
+            StateHasChanged();
+        }
+    }
+
+    public void Dispose()
+    {
+    }
+
+    [Inject]
+    private IJSRuntime JSRuntime { get; set; } = default!;
+}

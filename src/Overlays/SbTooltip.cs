@@ -1,0 +1,132 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using ValdeRa.VelneNix.Components.Common;
+using System.Timers;
+using TimersTimer = System.Timers.Timer; // Alias to avoid ambiguity
+
+namespace ValdeRa.VelneNix.Components.Overlays;
+
+/// <summary>
+/// Wraps child content in a span that shows a tooltip on hover or keyboard focus, after Delay
+/// milliseconds, and hides it after HideDelay milliseconds.
+/// </summary>
+public class SbTooltip : ComponentBase, IDisposable {
+    [Parameter]
+    public RenderFragment ChildContent { get; set; } = default!;
+
+    [Parameter]
+    public string Text { get; set; } = string.Empty;
+
+    [Parameter]
+    public RenderFragment? Content { get; set; }
+
+    [Parameter]
+    public SbPlacement Placement { get; set; } = SbPlacement.Top;
+
+    [Parameter]
+    public int Delay { get; set; } = 200;
+
+    [Parameter]
+    public int HideDelay { get; set; } = 0;
+
+    [Parameter]
+    public string? MaxWidth { get; set; }
+
+    [Parameter(CaptureUnmatchedValues = true)]
+    public Dictionary<string, object>? AdditionalAttributes { get; set; }
+
+    private bool _isVisible;
+    /// <summary>
+    /// One id per component instance, so several tooltips on a page never share an id.
+    /// </summary>
+    private readonly string _tooltipId = $"sb-tooltip-{Guid.NewGuid():N}";
+    private TimersTimer? _showTimer;
+    private TimersTimer? _hideTimer;
+
+    protected override void BuildRenderTree(RenderTreeBuilder builder) {
+        builder.OpenElement(0, "span");
+        builder.AddAttribute(1, "class", "sb-tooltip-wrapper");
+        builder.AddAttribute(2, "onmouseenter", EventCallback.Factory.Create<MouseEventArgs>(this, Show));
+        builder.AddAttribute(3, "onmouseleave", EventCallback.Factory.Create<MouseEventArgs>(this, Hide));
+        builder.AddAttribute(4, "onfocus", EventCallback.Factory.Create<FocusEventArgs>(this, Show));
+        builder.AddAttribute(5, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, Hide));
+        builder.AddMultipleAttributes(6, AdditionalAttributes);
+        builder.AddContent(7, ChildContent);
+        // The tooltip element exists in the DOM only while visible, so aria-hidden below always
+        // renders as false.
+        if (_isVisible) {
+            builder.OpenElement(8, "span");
+            builder.AddAttribute(9, "class", TooltipCssClass);
+            builder.AddAttribute(10, "role", "tooltip");
+            builder.AddAttribute(11, "id", _tooltipId);
+            builder.AddAttribute(12, "aria-hidden", !_isVisible);
+            if (Content is not null) {
+                builder.AddContent(13, Content);
+            } else {
+                builder.AddContent(14, Text);
+            }
+            builder.CloseElement();
+        }
+        builder.CloseElement();
+    }
+
+    private string TooltipCssClass {
+        get {
+            var classes = new List<string> { "sb-tooltip" };
+
+            classes.Add("sb-tooltip--" + Placement.ToCssClass());
+            if (Content is not null) classes.Add("sb-tooltip--rich");
+
+            return string.Join(" ", classes);
+        }
+    }
+
+    private void Show() {
+        // Stopping a pending hide first keeps a quick leave-then-enter from hiding a tooltip the
+        // pointer has come back to.
+        _hideTimer?.Stop();
+
+        if (Delay > 0) {
+            // Each call makes a new timer and replaces the reference, so an earlier show timer
+            // that was never stopped can still fire.
+            _showTimer = new TimersTimer(Delay);
+            _showTimer.Elapsed += (_, _) => {
+                _isVisible = true;
+                // Elapsed runs on a thread-pool thread, so rendering has to be marshalled back
+                // through InvokeAsync.
+                _ = InvokeAsync(StateHasChanged);
+                _showTimer?.Dispose();
+            };
+            _showTimer.AutoReset = false;
+            _showTimer.Start();
+        } else {
+            // No timer runs here; the re-render after the event handler shows the tooltip.
+            _isVisible = true;
+        }
+    }
+
+    private void Hide() {
+        // A pending show is cancelled so a short hover never makes the tooltip appear after the
+        // pointer has left.
+        _showTimer?.Stop();
+
+        if (HideDelay > 0) {
+            _hideTimer = new TimersTimer(HideDelay);
+            _hideTimer.Elapsed += (_, _) => {
+                _isVisible = false;
+                _ = InvokeAsync(StateHasChanged);
+                _hideTimer?.Dispose();
+            };
+            _hideTimer.AutoReset = false;
+            _hideTimer.Start();
+        } else {
+            _isVisible = false;
+        }
+    }
+
+    public void Dispose() {
+        _showTimer?.Dispose();
+        _hideTimer?.Dispose();
+    }
+}
