@@ -45,8 +45,7 @@ public class SbInlineToolbar : ComponentBase
                 // The lambda captures this iteration's action, so each button reports its own
                 // entry.
                 builder.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnActionClick(action)));
-                // A RenderFragment icon takes precedence over IconText; when both are set,
-                // IconText is ignored.
+                // Icon takes precedence over IconText; when both are set, IconText is ignored.
                 if (action.Icon != null)
                 {
                     builder.AddContent(10, action.Icon);
@@ -101,25 +100,6 @@ public class SbInlineToolbar : ComponentBase
         action.OnClick?.Invoke();
         await OnAction.InvokeAsync(action);
     }
-}
-
-/// <summary>
-/// Toolbar action.
-/// </summary>
-public class SbToolbarAction
-{
-    public string Id { get; set; } = "";
-    public string? Label { get; set; }
-    public string? IconText { get; set; }
-    public RenderFragment? Icon { get; set; }
-    public string? Tooltip { get; set; }
-    public bool Disabled { get; set; }
-    public bool IsActive { get; set; }
-    public bool IsDanger { get; set; }
-    public bool IsSeparator { get; set; }
-    public Action? OnClick { get; set; }
-    
-    public static SbToolbarAction Separator() => new() { IsSeparator = true };
 }
 
 /// <summary>

@@ -139,10 +139,12 @@ public class SbPropertyGrid : ComponentBase
     /// </summary>
     private async Task OnValueChange(SbPropertyDefinition property, object? value)
     {
+        var oldValue = property.Value;
         property.Value = value;
         await OnPropertyChanged.InvokeAsync(new SbPropertyChangeEventArgs
         {
             Property = property,
+            OldValue = oldValue,
             NewValue = value
         });
     }

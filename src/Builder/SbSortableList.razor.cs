@@ -125,10 +125,9 @@ public partial class SbSortableList<TItem> : ComponentBase
         var item = Items[_dragIndex];
         Items.RemoveAt(_dragIndex);
         
-        // Example: A B C D, dragging index 0 onto index 2 removes A (B C D) and inserts it at 1,
-        // giving B A C D. Dragging index 3 onto index 1 gives A D B C.
-        var insertIndex = _dropIndex > _dragIndex ? _dropIndex - 1 : _dropIndex;
-        Items.Insert(insertIndex, item);
+        // The item takes the target's slot. Example: A B C D, dragging index 0 onto index 2 removes
+        // A (B C D) and inserts it at 2, giving B C A D. Dragging index 3 onto index 1 gives A D B C.
+        Items.Insert(_dropIndex, item);
         
         // Items is changed in place, and that same list instance is passed to the callback.
         await ItemsChanged.InvokeAsync(Items);

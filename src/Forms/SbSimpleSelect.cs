@@ -94,7 +94,12 @@ namespace ValdeRa.VelneNix.Components.Forms
         {
             // Prevent duplicates
             if (!_options.Any(o => EqualityComparer<TValue>.Default.Equals(o.Value, option.Value)))
+            {
                 _options.Add(option);
+                // Options register while this select renders, so it renders again to show their
+                // text in place of the raw value.
+                StateHasChanged();
+            }
         }
 
         // ─── PARAMETER LIFECYCLE ─────────────────────────────────────────────

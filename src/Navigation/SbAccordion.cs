@@ -42,8 +42,8 @@ public class SbAccordion : ComponentBase {
     }
 
     internal void EnsureDefaultExpanded(SbAccordionItem item) {
-        // Runs on every parameter set of the item, so the Contains check keeps a default-expanded
-        // item from clearing the others again.
+        // The Contains check keeps a default-expanded item that is already open from clearing the
+        // others.
         if (item.DefaultExpanded && !_expandedItems.Contains(item)) {
             if (!Multiple) {
                 _expandedItems.Clear();

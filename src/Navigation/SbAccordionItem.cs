@@ -102,16 +102,17 @@ public class SbAccordionItem : ComponentBase {
         // Used when no parent accordion is present; OnParametersSet overwrites it when there is
         // one.
         _isExpanded = DefaultExpanded;
+
+        // The default applies once, when the item joins its accordion, so a later toggle of this
+        // item or a sibling is not undone. With Multiple false, two default-expanded items leave
+        // only the last one to register open.
+        if (DefaultExpanded) {
+            Parent?.EnsureDefaultExpanded(this);
+        }
     }
 
     protected override void OnParametersSet() {
         if (Parent is not null) {
-            // With Multiple false, two default-expanded items leave only the last one to register
-            // open.
-            if (DefaultExpanded) {
-                Parent.EnsureDefaultExpanded(this);
-            }
-
             // Re-read from the parent each time, because toggling a sibling can close this item
             // without its own event.
             _isExpanded = Parent.IsExpanded(this);

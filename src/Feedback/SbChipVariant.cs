@@ -1,0 +1,10 @@
+namespace ValdeRa.VelneNix.Components;
+
+/// <summary>
+/// Visual style of a chip.
+/// </summary>
+public enum SbChipVariant
+{
+    Filled,
+    Outlined
+}

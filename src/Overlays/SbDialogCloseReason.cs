@@ -1,0 +1,10 @@
+namespace ValdeRa.VelneNix.Components;
+
+/// <summary>
+/// Why a dialog closed.
+/// </summary>
+public enum SbDialogCloseReason
+{
+    CloseButton,
+    Escape
+}

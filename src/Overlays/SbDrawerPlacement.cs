@@ -1,0 +1,12 @@
+namespace ValdeRa.VelneNix.Components;
+
+/// <summary>
+/// Edge of the screen a drawer slides in from.
+/// </summary>
+public enum SbDrawerPlacement
+{
+    Start,
+    End,
+    Top,
+    Bottom
+}
