@@ -881,9 +881,14 @@ public class SbDataGrid<TItem> : ComponentBase, IAsyncDisposable
         StateHasChanged();
     }
 
+    /// <summary>
+    /// A shallow copy, so editors change the copy until Save and Cancel leaves the row as it was.
+    /// </summary>
     private TItem CloneItem(TItem item)
     {
-        return item;
+        if (item is null || typeof(TItem).IsValueType)
+            return item;
+        return (TItem)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(item, null)!;
     }
 
     private void UpdateItemInList(TItem original, TItem edited)
