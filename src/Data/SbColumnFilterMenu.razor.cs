@@ -261,6 +261,7 @@ public class SbColumnFilterMenu : ComponentBase
                     _triggerRef);
                 if (rect != null)
                 {
+                    var previousStyle = _dropdownFixedStyle;
                     // Must match the width the dropdown actually renders at, because the clamping
                     // above and below assumes exactly this many pixels.
                     const double menuWidth = 240d;
@@ -295,9 +296,10 @@ public class SbColumnFilterMenu : ComponentBase
                         }
                         _dropdownFixedStyle = $"position: fixed; top: {top.ToString(invariant)}px; left: {left.ToString(invariant)}px; right: auto; min-width: {menuWidth.ToString(invariant)}px;";
                     }
-                    // Re-renders so the computed style takes effect; this render triggers
-                    // OnAfterRenderAsync again, which re-measures while the menu stays open.
-                    await InvokeAsync(StateHasChanged);
+                    // Re-renders so a changed style takes effect. That render measures again, so
+                    // re-rendering an unchanged style would measure and render without end.
+                    if (_dropdownFixedStyle != previousStyle)
+                        await InvokeAsync(StateHasChanged);
                 }
             }
             catch (JSException)
