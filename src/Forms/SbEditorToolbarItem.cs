@@ -43,20 +43,18 @@ public class SbEditorToolbarItem
     private static SbEditorToolbarItem Button(string id, string tooltip, string icon, string? format = null, object? formatValue = null, string? action = null) =>
         new() { Id = id, Tooltip = tooltip, Icon = icon, Format = action is null ? format ?? id : null, FormatValue = action is null ? formatValue ?? true : null, CustomAction = action };
 
+    /// <summary>A select preset applying its format (the id) with the chosen option's value.</summary>
+    private static SbEditorToolbarItem Select(string id, string tooltip, params SbEditorToolbarOption[] options) =>
+        new() { Id = id, Type = SbEditorToolbarItemType.Select, Format = id, Tooltip = tooltip, Options = options };
+
     private static SbEditorToolbarOption Option(string value, string labelKey) => new() { Value = value, LabelKey = labelKey };
 
     public static SbEditorToolbarItem Undo => Button("undo", "Undo", "↶", action: "undo");
     public static SbEditorToolbarItem Redo => Button("redo", "Redo", "↷", action: "redo");
     public static SbEditorToolbarItem Separator => new() { Id = "separator", Type = SbEditorToolbarItemType.Separator };
 
-    public static SbEditorToolbarItem Header => new()
-    {
-        Id = "header",
-        Type = SbEditorToolbarItemType.Select,
-        Format = "header",
-        Tooltip = "Heading",
-        Options = [Option("False", "Editor_Normal"), Option("1", "Editor_Heading1"), Option("2", "Editor_Heading2"), Option("3", "Editor_Heading3")]
-    };
+    public static SbEditorToolbarItem Header => Select("header", "Heading",
+        Option("False", "Editor_Normal"), Option("1", "Editor_Heading1"), Option("2", "Editor_Heading2"), Option("3", "Editor_Heading3"));
 
     public static SbEditorToolbarItem Bold => Button("bold", "Bold", "B");
     public static SbEditorToolbarItem Italic => Button("italic", "Italic", "I");
@@ -65,14 +63,8 @@ public class SbEditorToolbarItem
     public static SbEditorToolbarItem OrderedList => Button("ordered-list", "Numbered list", "1.", format: "list", formatValue: "ordered");
     public static SbEditorToolbarItem BulletList => Button("bullet-list", "Bulleted list", "•", format: "list", formatValue: "bullet");
 
-    public static SbEditorToolbarItem Align => new()
-    {
-        Id = "align",
-        Type = SbEditorToolbarItemType.Select,
-        Format = "align",
-        Tooltip = "Alignment",
-        Options = [Option("False", "Editor_AlignLeft"), Option("center", "Editor_AlignCenter"), Option("right", "Editor_AlignRight"), Option("justify", "Editor_AlignJustify")]
-    };
+    public static SbEditorToolbarItem Align => Select("align", "Alignment",
+        Option("False", "Editor_AlignLeft"), Option("center", "Editor_AlignCenter"), Option("right", "Editor_AlignRight"), Option("justify", "Editor_AlignJustify"));
 
     public static SbEditorToolbarItem Link => Button("link", "Insert link", "Link");
     public static SbEditorToolbarItem Image => Button("image", "Insert image", "Image");
