@@ -36,6 +36,8 @@ public class SbColumnFilterMenu : ComponentBase
     private string? _filterValue;
     private string? _filterValue2;
     private SbFilterOperator _selectedOperator = SbFilterOperator.Contains;
+    private SbFilter? _syncedFilter;
+    private bool _synced;
 
     [Parameter]
     public string Field { get; set; } = default!;
@@ -83,8 +85,10 @@ public class SbColumnFilterMenu : ComponentBase
     {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "sb-filter-menu " + (IsOpen ? "sb-filter-menu--open" : ""));
-        // Stops clicks inside the menu from bubbling to parent elements such as the column header.
+        // Stops clicks and keys inside the menu from bubbling to parent elements such as the
+        // column header and the grid's keyboard handler.
         builder.AddEventStopPropagationAttribute(2, "onclick", true);
+        builder.AddEventStopPropagationAttribute(2, "onkeydown", true);
         builder.AddElementReferenceCapture(3, element => _triggerRef = element);
 
         builder.OpenComponent<SbIconButton>(4);
@@ -175,7 +179,7 @@ public class SbColumnFilterMenu : ComponentBase
                         // The bool choice is stored as the strings "true"/"false" so it shares
                         // _filterValue with text inputs; an empty string shows the placeholder
                         // with nothing selected.
-                        builder.AddComponentParameter(57, "Value", string.IsNullOrEmpty(_filterValue) ? null : (bool?)(_filterValue == "true"));
+                        builder.AddComponentParameter(57, "Value", string.IsNullOrEmpty(_filterValue) ? null : (bool?)string.Equals(_filterValue, "true", StringComparison.OrdinalIgnoreCase));
                         // Any non-true selection, including null, is stored as "false".
                         builder.AddComponentParameter(58, "ValueChanged", EventCallback.Factory.Create<bool?>(this, (bool? v) => _filterValue = v == true ? "true" : "false"));
                         builder.AddComponentParameter(59, "ValueField", (Func<bool?, bool?>)(b => b));
@@ -316,11 +320,15 @@ public class SbColumnFilterMenu : ComponentBase
     }
 
     /// <summary>
-    /// Re-syncs the editing state from CurrentFilter on every parameter set, so a parent re-render
-    /// discards unapplied edits in the open menu.
+    /// Re-syncs the editing state from CurrentFilter only when CurrentFilter changes, so a parent
+    /// re-render (for example from a FilterTemplate's handler) keeps unapplied edits.
     /// </summary>
     protected override void OnParametersSet()
     {
+        if (_synced && Equals(CurrentFilter, _syncedFilter))
+            return;
+        _synced = true;
+        _syncedFilter = CurrentFilter;
         if (CurrentFilter != null)
         {
             _selectedOperator = CurrentFilter.Operator;

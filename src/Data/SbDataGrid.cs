@@ -926,6 +926,8 @@ public class SbDataGrid<TItem> : ComponentBase, IAsyncDisposable
             // A cancelled cell change stays on _editingItem, and the row remains in edit mode.
             if (!cellEditArgs.Cancel)
             {
+                // A handler may have replaced NewValue, so the args' value is the one applied.
+                column.SetValue(_editingItem, cellEditArgs.NewValue);
                 // Auto-save for cell editing mode
                 await SaveEditAsync();
             }
@@ -1013,9 +1015,9 @@ public class SbDataGrid<TItem> : ComponentBase, IAsyncDisposable
         // Parse the input value based on the column type
         var inputValue = e.Value?.ToString();
         var targetType = column.GetFieldType();
-        // Empty input stays the empty string rather than null. Types not listed below also keep
-        // the raw string.
-        object? parsedValue = inputValue;
+        // Empty input gives null for any type but string. Types not listed below keep the raw
+        // string.
+        object? parsedValue = string.IsNullOrEmpty(inputValue) && targetType != typeof(string) ? null : inputValue;
 
         if (!string.IsNullOrEmpty(inputValue))
         {
@@ -1970,7 +1972,7 @@ public class SbDataGrid<TItem> : ComponentBase, IAsyncDisposable
                 builder.OpenComponent<SbCheckbox>(86);
                 builder.AddComponentParameter(87, "Value", IsAllSelected);
                 builder.AddComponentParameter(88, "ValueChanged", EventCallback.Factory.Create<bool>(this, ToggleSelectAll));
-                builder.AddComponentParameter(89, "AriaLabel", "Select all rows");
+                builder.AddAttribute(89, "aria-label", "Select all rows");
                 builder.CloseComponent();
             }
             builder.CloseElement();
@@ -2226,7 +2228,7 @@ public class SbDataGrid<TItem> : ComponentBase, IAsyncDisposable
             // The checkbox ignores the new bool and toggles by key, so its state always comes from
             // _selectedKeys.
             builder.AddComponentParameter(203, "ValueChanged", EventCallback.Factory.Create<bool>(this, () => ToggleSelection(key, item)));
-            builder.AddComponentParameter(204, "AriaLabel", $"Select row {rowIndex + 1}");
+            builder.AddAttribute(204, "aria-label", $"Select row {rowIndex + 1}");
             builder.CloseComponent();
             builder.CloseElement();
             colIndex++;

@@ -151,8 +151,9 @@ public class SbFilterBar : ComponentBase
         _debounceTimer = new System.Timers.Timer(SearchDebounceMs);
         _debounceTimer.Elapsed += async (s, args) =>
         {
-            // System.Timers.Timer repeats by default, so it is stopped here to fire only once.
-            _debounceTimer?.Stop();
+            // System.Timers.Timer repeats by default, so it is stopped here to fire only once. The
+            // sender is stopped, not the field, which a later keystroke may already hold.
+            ((System.Timers.Timer)s!).Stop();
             // Elapsed runs on a thread-pool thread. InvokeAsync moves the callbacks onto the
             // component's renderer context.
             await InvokeAsync(async () =>

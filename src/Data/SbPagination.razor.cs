@@ -124,7 +124,7 @@ namespace ValdeRa.VelneNix.Components.Data
                     __builder.AddComponentParameter(62, "OnClick", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (global::System.Func<global::System.Threading.Tasks.Task>)(() => GoToPage(pageNumber))));
                     // Page numbers are zero-based internally and shown one-based, so the format
                     // receives pageNumber + 1.
-                    __builder.AddComponentParameter(63, "AriaLabel", (object)string.Format(PageAriaLabelFormat ?? (string)L["PageAriaLabelFormat"], pageNumber + 1));
+                    __builder.AddAttribute(63, "aria-label", (object)string.Format(PageAriaLabelFormat ?? (string)L["PageAriaLabelFormat"], pageNumber + 1));
                     __builder.AddComponentParameter(64, "Class", (object)"sb-pagination__page");
                     __builder.AddAttribute(65, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
                     {
