@@ -126,6 +126,8 @@ public class SbContextMenu : ComponentBase, IDisposable
     {
         // OnClose is raised even if the menu was already closed.
         _isOpen = false;
+        // Called from code, such as an item's handler, no event re-renders the menu by itself.
+        StateHasChanged();
         await this.OnClose.InvokeAsync();
     }
 

@@ -178,6 +178,9 @@ public class SbDialog : ComponentBase, IAsyncDisposable
         // then goes through HandleCancel, which respects CloseOnEscape.
         builder.AddEventPreventDefaultAttribute(5, "oncancel", true);
         builder.AddAttribute(6, "onclose", EventCallback.Factory.Create<EventArgs>(this, HandleNativeClose));
+        // Clicks inside the panel are stopped at the container, so a click reaching the dialog
+        // itself landed on the backdrop.
+        builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleBackdropClick));
         // A null value leaves out the attribute, so a custom Header without a Title does not point
         // at a missing id.
         builder.AddAttribute(7, "aria-labelledby", Title != null ? _titleId : null);
@@ -458,8 +461,23 @@ public class SbDialog : ComponentBase, IAsyncDisposable
         await CloseAsync(SbDialogCloseReason.CloseButton);
     }
 
+    private async Task HandleBackdropClick()
+    {
+        if (CloseOnBackdropClick)
+        {
+            await CloseAsync(SbDialogCloseReason.Backdrop);
+        }
+    }
+
     private async Task CloseAsync(SbDialogCloseReason reason)
     {
+        // One Escape press raises both keydown and the native cancel; closing an already closed
+        // dialog does nothing, so OnClose and OpenChanged are raised once.
+        if (!_isOpen)
+        {
+            return;
+        }
+
         // Must be set before the script call, because closing the native element raises onclose.
         // HandleNativeClose consumes this flag and does not report the close again.
         _suppressNextNativeClose = true;
@@ -474,8 +492,6 @@ public class SbDialog : ComponentBase, IAsyncDisposable
 
     private async Task HandleKeyDown(KeyboardEventArgs args)
     {
-        // Both this handler and the native cancel event can fire for one Escape press. If both
-        // call CloseAsync, OnClose may be raised twice.
         if (args.Key == "Escape" && CloseOnEscape)
         {
             await CloseAsync(SbDialogCloseReason.Escape);

@@ -6,5 +6,6 @@ namespace ValdeRa.VelneNix.Components;
 public enum SbDialogCloseReason
 {
     CloseButton,
-    Escape
+    Escape,
+    Backdrop
 }

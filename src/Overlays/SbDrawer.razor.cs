@@ -25,6 +25,7 @@ public class SbDrawer : ComponentBase, IAsyncDisposable
     [SuppressMessage("Usage", "CA2213:Disposable fields should be disposed", Justification = "ElementReference is a value type, not an IDisposable")]
     private ElementReference _dialogRef;
     private bool _isOpen;
+    private bool _hasRendered;
 
     /// <summary>
     /// Controls whether the drawer is visible.
@@ -189,6 +190,8 @@ public class SbDrawer : ComponentBase, IAsyncDisposable
         // keeps CloseOnEscape in control and asks the parent to close instead of letting the state
         // drift.
         builder.AddAttribute(5, "oncancel", EventCallback.Factory.Create<EventArgs>(this, HandleCancel));
+        // The browser does not close the drawer on its own; HandleCancel asks the parent.
+        builder.AddEventPreventDefaultAttribute(5, "oncancel", true);
         // A null value makes Blazor omit the attribute, so non-modal drawers carry no aria-modal
         // at all.
         builder.AddAttribute(6, "aria-modal", Modal ? "true" : null);
@@ -255,6 +258,13 @@ public class SbDrawer : ComponentBase, IAsyncDisposable
             // The flag is updated before awaiting so a second parameter pass arriving during the
             // JS call sees the new state and does not repeat it.
             _isOpen = Open;
+            // Before the first render the element reference is empty, so OnAfterRenderAsync
+            // shows the drawer then.
+            if (!_hasRendered)
+            {
+                return;
+            }
+
             if (Open)
             {
                 await ShowAsync();
@@ -262,6 +272,19 @@ public class SbDrawer : ComponentBase, IAsyncDisposable
             else
             {
                 await HideAsync();
+            }
+        }
+    }
+
+    /// <inheritdoc />
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        if (firstRender)
+        {
+            _hasRendered = true;
+            if (_isOpen)
+            {
+                await ShowAsync();
             }
         }
     }
@@ -274,7 +297,7 @@ public class SbDrawer : ComponentBase, IAsyncDisposable
         }
         else
         {
-            await JSRuntime.InvokeVoidAsync("VelneNix.dialog.showModal", _dialogRef);
+            await JSRuntime.InvokeVoidAsync("VelneNix.dialog.show", _dialogRef);
         }
     }
 
@@ -286,8 +309,12 @@ public class SbDrawer : ComponentBase, IAsyncDisposable
     private async Task CloseAsync()
     {
         // The drawer never hides itself here; it only reports false and waits for the parent to
-        // feed Open back, which then reaches HideAsync through OnParametersSetAsync.
-        await OpenChanged.InvokeAsync(false);
+        // feed Open back, which then reaches HideAsync through OnParametersSetAsync. Once Open
+        // is false, a second request (the native cancel after an Escape keydown) does nothing.
+        if (_isOpen)
+        {
+            await OpenChanged.InvokeAsync(false);
+        }
     }
 
     private async Task HandleBackdropClick(MouseEventArgs args)

@@ -90,6 +90,7 @@ public class SbMenu : ComponentBase, IDisposable
         builder.AddElementReferenceCapture(2, value => _anchorRef = value);
 
         builder.OpenElement(3, "div");
+        builder.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Toggle));
         builder.AddAttribute(4, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleAnchorKeyDown));
         builder.AddContent(5, AnchorContent);
         builder.CloseElement();
@@ -166,7 +167,8 @@ public class SbMenu : ComponentBase, IDisposable
 
     private async Task HandleAnchorKeyDown(KeyboardEventArgs args)
     {
-        if (args.Key is "Enter" or " " or "ArrowDown")
+        // Enter and Space on a button anchor already click it, which toggles the menu.
+        if (args.Key == "ArrowDown")
         {
             await OpenChanged.InvokeAsync(true);
         }

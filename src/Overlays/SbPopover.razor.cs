@@ -182,6 +182,7 @@ public class SbPopover : ComponentBase, IDisposable
             builder.AddAttribute(5, "class", PopoverCssClass);
             builder.AddAttribute(6, "style", PopoverStyle);
             builder.AddEventStopPropagationAttribute(7, "onclick", true);
+            builder.AddAttribute(7, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
             builder.AddMultipleAttributes(8, AdditionalAttributes);
             builder.AddElementReferenceCapture(9, value => _popoverRef = value);
             builder.AddContent(10, ChildContent);
@@ -277,6 +278,14 @@ public class SbPopover : ComponentBase, IDisposable
             _constrainShiftX = 0;
             _constrainShiftY = 0;
             await JSRuntime.InvokeVoidAsync("VelneNix.clickAway.unregister", _anchorRef);
+        }
+    }
+
+    private async Task HandleKeyDown(KeyboardEventArgs args)
+    {
+        if (args.Key == "Escape" && CloseOnEscape)
+        {
+            await OpenChanged.InvokeAsync(false);
         }
     }
 

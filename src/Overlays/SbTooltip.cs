@@ -49,8 +49,9 @@ public class SbTooltip : ComponentBase, IDisposable {
         builder.AddAttribute(1, "class", "sb-tooltip-wrapper");
         builder.AddAttribute(2, "onmouseenter", EventCallback.Factory.Create<MouseEventArgs>(this, Show));
         builder.AddAttribute(3, "onmouseleave", EventCallback.Factory.Create<MouseEventArgs>(this, Hide));
-        builder.AddAttribute(4, "onfocus", EventCallback.Factory.Create<FocusEventArgs>(this, Show));
-        builder.AddAttribute(5, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, Hide));
+        // focusin and focusout bubble, so focus on the wrapped element shows the tooltip.
+        builder.AddAttribute(4, "onfocusin", EventCallback.Factory.Create<FocusEventArgs>(this, Show));
+        builder.AddAttribute(5, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, Hide));
         builder.AddMultipleAttributes(6, AdditionalAttributes);
         builder.AddContent(7, ChildContent);
         // The tooltip element exists in the DOM only while visible, so aria-hidden below always
@@ -60,6 +61,7 @@ public class SbTooltip : ComponentBase, IDisposable {
             builder.AddAttribute(9, "class", TooltipCssClass);
             builder.AddAttribute(10, "role", "tooltip");
             builder.AddAttribute(11, "id", _tooltipId);
+            builder.AddAttribute(11, "style", string.IsNullOrEmpty(MaxWidth) ? null : $"max-width: {MaxWidth}");
             builder.AddAttribute(12, "aria-hidden", !_isVisible);
             if (Content is not null) {
                 builder.AddContent(13, Content);

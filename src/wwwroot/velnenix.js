@@ -62,6 +62,9 @@
             showModal(dialog) {
                 if (dialog && !dialog.open) dialog.showModal();
             },
+            show(dialog) {
+                if (dialog && !dialog.open) dialog.show();
+            },
             close(dialog) {
                 if (dialog && dialog.open) dialog.close();
             }
