@@ -94,7 +94,7 @@ public class SbAddButton : ComponentBase, System.IDisposable
         builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Toggle));
         builder.AddAttribute(7, "disabled", Disabled);
         builder.AddAttribute(8, "aria-label", AriaLabel);
-        builder.AddAttribute(9, "aria-expanded", _isOpen);
+        builder.AddAttribute(9, "aria-expanded", _isOpen ? "true" : "false");
 
         if (Icon != null)
         {

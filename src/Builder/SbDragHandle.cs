@@ -28,7 +28,7 @@ public class SbDragHandle : ComponentBase
         builder.OpenElement(0, "div");
         // Empty modifiers leave extra spaces in the class string, which browsers ignore.
         builder.AddAttribute(1, "class", $"sb-drag-handle {(Disabled ? "sb-drag-handle--disabled" : "")} {Class}");
-        builder.AddAttribute(2, "draggable", !Disabled);
+        builder.AddAttribute(2, "draggable", Disabled ? "false" : "true");
         builder.AddAttribute(3, "ondragstart", EventCallback.Factory.Create<DragEventArgs>(this, OnDragStart));
         builder.AddAttribute(4, "ondragend", EventCallback.Factory.Create<DragEventArgs>(this, OnDragEnd));
         builder.AddAttribute(5, "role", "button");

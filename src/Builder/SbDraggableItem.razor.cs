@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
 
 namespace ValdeRa.VelneNix.Components.Builder;
 
@@ -51,13 +52,15 @@ public class SbDraggableItem : ComponentBase
     /// </summary>
     [Parameter] public string? Class { get; set; }
 
+    [Inject] private IJSRuntime JSRuntime { get; set; } = default!;
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", $"sb-draggable-item {(_isDragging ? "sb-draggable-item--dragging" : "")} {(Disabled ? "sb-draggable-item--disabled" : "")} {Class}");
         // Disabled makes the element non-draggable in the browser, and OnDragStart also returns
         // early as a second guard.
-        builder.AddAttribute(2, "draggable", !Disabled);
+        builder.AddAttribute(2, "draggable", Disabled ? "false" : "true");
         builder.AddAttribute(3, "ondragstart", EventCallback.Factory.Create<DragEventArgs>(this, OnDragStart));
         builder.AddAttribute(4, "ondragend", EventCallback.Factory.Create<DragEventArgs>(this, OnDragEnd));
         builder.AddContent(5, ChildContent);
@@ -75,6 +78,10 @@ public class SbDraggableItem : ComponentBase
         // The flag is set before the callback, so the re-render after this handler shows the
         // dragging class.
         _isDragging = true;
+        // The drop zone this item is dropped on reads its data and type from here.
+        var state = SbDragState.For(JSRuntime);
+        state.Data = Data;
+        state.ItemType = ItemType;
         
         var args = new SbDragStartEventArgs
         {
@@ -90,6 +97,9 @@ public class SbDraggableItem : ComponentBase
         // Drag end always clears the flag and fires OnDragEnded, whether or not a start was
         // raised.
         _isDragging = false;
+        var state = SbDragState.For(JSRuntime);
+        state.Data = null;
+        state.ItemType = null;
         await OnDragEnded.InvokeAsync();
     }
 }

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
 
 namespace ValdeRa.VelneNix.Components.Builder;
 
@@ -24,6 +25,8 @@ public class SbDropZone : ComponentBase
     [Parameter] public EventCallback OnDragEnter { get; set; }
     [Parameter] public EventCallback OnDragExit { get; set; }
     [Parameter] public string? Class { get; set; }
+
+    [Inject] private IJSRuntime JSRuntime { get; set; } = default!;
     
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -94,10 +97,19 @@ public class SbDropZone : ComponentBase
         if (Disabled) return;
         
         _isDragOver = false;
-        
-        // Only the pointer position is filled in; Data stays null here.
+
+        // The dragged SbDraggableItem left its data and type in this user's drag state; a zone
+        // with AcceptedTypes ignores a drop of any other type.
+        var state = SbDragState.For(JSRuntime);
+        var (data, type) = (state.Data, state.ItemType);
+        state.Data = null;
+        state.ItemType = null;
+        if (AcceptedTypes is { Length: > 0 } && (type is null || !AcceptedTypes.Contains(type))) return;
+
         var args = new SbDropEventArgs
         {
+            Data = data,
+            DataType = type,
             ClientX = e.ClientX,
             ClientY = e.ClientY
         };

@@ -80,11 +80,11 @@ public class SbInlineToolbar : ComponentBase
         
         if (X.HasValue)
         {
-            styles.Add($"left: {X}px");
+            styles.Add(FormattableString.Invariant($"left: {X}px"));
         }
         if (Y.HasValue)
         {
-            styles.Add($"top: {Y}px");
+            styles.Add(FormattableString.Invariant($"top: {Y}px"));
         }
         
         return string.Join("; ", styles);

@@ -45,6 +45,9 @@ public class SbPropertyGrid : ComponentBase
         builder.CloseElement();
     }
     
+    /// <summary>
+    /// A property marked IsReadOnly gets its editor disabled.
+    /// </summary>
     private RenderFragment GetPropertyEditor(SbPropertyDefinition property)
     {
         return builder =>
@@ -56,6 +59,7 @@ public class SbPropertyGrid : ComponentBase
                     builder.AddAttribute(1, "type", "text");
                     builder.AddAttribute(2, "class", "sb-property-grid__input");
                     builder.AddAttribute(3, "id", property.Name);
+                    builder.AddAttribute(3, "disabled", property.IsReadOnly);
                     // Null values show as an empty box.
                     builder.AddAttribute(4, "value", property.Value?.ToString() ?? "");
                     // Text and number editors report a change on every keystroke, not on blur.
@@ -69,6 +73,7 @@ public class SbPropertyGrid : ComponentBase
                     builder.AddAttribute(1, "type", "number");
                     builder.AddAttribute(2, "class", "sb-property-grid__input");
                     builder.AddAttribute(3, "id", property.Name);
+                    builder.AddAttribute(3, "disabled", property.IsReadOnly);
                     builder.AddAttribute(4, "value", property.Value?.ToString() ?? "");
                     // The number input still sends its value as a string, so Value becomes a
                     // string after an edit, not a number.
@@ -82,6 +87,7 @@ public class SbPropertyGrid : ComponentBase
                     builder.AddAttribute(1, "type", "checkbox");
                     builder.AddAttribute(2, "class", "sb-property-grid__checkbox");
                     builder.AddAttribute(3, "id", property.Name);
+                    builder.AddAttribute(3, "disabled", property.IsReadOnly);
                     // Only a boxed bool counts as checked; any other type, such as the string
                     // "true", shows as unchecked.
                     builder.AddAttribute(4, "checked", (property.Value as bool?) ?? false);
@@ -94,6 +100,7 @@ public class SbPropertyGrid : ComponentBase
                     builder.OpenElement(0, "select");
                     builder.AddAttribute(1, "class", "sb-property-grid__select");
                     builder.AddAttribute(2, "id", property.Name);
+                    builder.AddAttribute(2, "disabled", property.IsReadOnly);
                     builder.AddAttribute(3, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, 
                         e => OnValueChange(property, e.Value)));
                     // A null Options list gives an empty select instead of throwing an error.
@@ -101,9 +108,9 @@ public class SbPropertyGrid : ComponentBase
                     {
                         builder.OpenElement(4, "option");
                         builder.AddAttribute(5, "value", option.Value);
-                        // Matching compares the option value with the string form of Value, so a
-                        // non-string Value selects the option whose text matches its ToString.
-                        builder.AddAttribute(6, "selected", option.Value?.Equals(property.Value?.ToString()) ?? false);
+                        // Matching compares the string forms of both values, so an option value 3
+                        // selects a property Value 3 or "3".
+                        builder.AddAttribute(6, "selected", option.Value?.ToString()?.Equals(property.Value?.ToString()) ?? false);
                         builder.AddContent(7, option.Label);
                         builder.CloseElement();
                     }
@@ -115,6 +122,7 @@ public class SbPropertyGrid : ComponentBase
                     builder.AddAttribute(1, "type", "color");
                     builder.AddAttribute(2, "class", "sb-property-grid__color");
                     builder.AddAttribute(3, "id", property.Name);
+                    builder.AddAttribute(3, "disabled", property.IsReadOnly);
                     // A null color falls back to black, because a color input cannot be empty.
                     builder.AddAttribute(4, "value", property.Value?.ToString() ?? "#000000");
                     builder.AddAttribute(5, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, 

@@ -17,6 +17,7 @@ public partial class SbResizable : ComponentBase, IDisposable
     /// Size parameters as they were when the handle was pressed.
     /// </summary>
     private double _startWidth, _startHeight;
+    private DotNetObjectReference<SbResizable>? _dotNetRef;
     
     #region Parameters
 
@@ -156,8 +157,8 @@ public partial class SbResizable : ComponentBase, IDisposable
     {
         var styles = new List<string>();
         
-        if (Width > 0) styles.Add($"width: {Width}px");
-        if (Height > 0) styles.Add($"height: {Height}px");
+        if (Width > 0) styles.Add(FormattableString.Invariant($"width: {Width}px"));
+        if (Height > 0) styles.Add(FormattableString.Invariant($"height: {Height}px"));
         
         return string.Join("; ", styles);
     }
@@ -178,6 +179,41 @@ public partial class SbResizable : ComponentBase, IDisposable
         // Raised after the snapshot is stored, so a handler that reads IsResizing already sees
         // true.
         await OnResizeStart.InvokeAsync();
+        // Script reports the pointer to OnResizeMove until release, then calls StopResize.
+        _dotNetRef ??= DotNetObjectReference.Create(this);
+        await JSRuntime.InvokeVoidAsync("VelneNix.resizable.startResize", _dotNetRef);
+    }
+
+    /// <summary>
+    /// Called from script while the pointer moves. The dragged edge moves with the pointer from
+    /// the snapshot taken at mouse-down, and the size stays within its minimum and maximum.
+    /// Example: Width 200 and the right edge dragged 30 px right gives 230; the left edge dragged
+    /// 30 px right gives 170.
+    /// </summary>
+    [JSInvokable]
+    public async Task OnResizeMove(double clientX, double clientY)
+    {
+        if (!_isResizing) return;
+
+        // Top and Bottom handles change only the height, Left and Right only the width, and the
+        // corners both; left and top edges grow the size as the pointer moves away from them.
+        if (_resizeDirection is not (SbResizeDirection.Top or SbResizeDirection.Bottom))
+        {
+            var dx = _resizeDirection is SbResizeDirection.Left or SbResizeDirection.TopLeft or SbResizeDirection.BottomLeft
+                ? _startX - clientX
+                : clientX - _startX;
+            Width = Math.Min(MaxWidth ?? double.MaxValue, Math.Max(MinWidth, _startWidth + dx));
+            await WidthChanged.InvokeAsync(Width);
+        }
+        if (_resizeDirection is not (SbResizeDirection.Left or SbResizeDirection.Right))
+        {
+            var dy = _resizeDirection is SbResizeDirection.Top or SbResizeDirection.TopLeft or SbResizeDirection.TopRight
+                ? _startY - clientY
+                : clientY - _startY;
+            Height = Math.Min(MaxHeight ?? double.MaxValue, Math.Max(MinHeight, _startHeight + dy));
+            await HeightChanged.InvokeAsync(Height);
+        }
+        StateHasChanged();
     }
 
     #endregion
@@ -189,6 +225,7 @@ public partial class SbResizable : ComponentBase, IDisposable
     /// because this may be called from outside a component event, and the resizing class must be
     /// removed.
     /// </summary>
+    [JSInvokable]
     public async Task StopResize()
     {
         if (_isResizing)
@@ -201,6 +238,8 @@ public partial class SbResizable : ComponentBase, IDisposable
 
     public void Dispose()
     {
+        // Releases the reference handed to script so this component can be collected.
+        _dotNetRef?.Dispose();
     }
 
     [Inject]

@@ -56,7 +56,7 @@ public partial class SbSortableList<TItem> : ComponentBase
             __builder.OpenElement(2, "div");
             __builder.AddAttribute(3, "class", string.Concat("sb-sortable-list__item ", _dragIndex == index ? "sb-sortable-list__item--dragging" : "", " ", isDropTarget ? "sb-sortable-list__item--drop-target" : ""));
             // A disabled list renders items as not draggable, and OnDragStart ignores them too.
-            __builder.AddAttribute(4, "draggable", !Disabled);
+            __builder.AddAttribute(4, "draggable", Disabled ? "false" : "true");
             __builder.AddAttribute(5, "ondragstart", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DragEventArgs>(this, () => OnDragStart(index)));
             __builder.AddAttribute(6, "ondragenter", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DragEventArgs>(this, () => OnDragEnter(index)));
             // The browser allows a drop only when dragover is cancelled, so this is required for
@@ -70,6 +70,8 @@ public partial class SbSortableList<TItem> : ComponentBase
                 __builder.AddAttribute(11, "class", "sb-sortable-list__handle");
                 __builder.OpenComponent<SbDragHandle>(12);
                 __builder.AddComponentParameter(13, "Disabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Disabled));
+                __builder.AddComponentParameter(13, "OnMoveUp", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, () => MoveItem(index, index - 1)));
+                __builder.AddComponentParameter(13, "OnMoveDown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, () => MoveItem(index, index + 1)));
                 __builder.CloseComponent();
                 __builder.CloseElement();
             }
@@ -132,6 +134,18 @@ public partial class SbSortableList<TItem> : ComponentBase
         // Items is changed in place, and that same list instance is passed to the callback.
         await ItemsChanged.InvokeAsync(Items);
         ResetDrag();
+    }
+
+    /// <summary>
+    /// The handle's arrow keys move an item one place up or down, as a drop on that slot would;
+    /// past either end nothing moves.
+    /// </summary>
+    private Task MoveItem(int from, int to)
+    {
+        if (to < 0 || to >= Items.Count) return Task.CompletedTask;
+        _dragIndex = from;
+        _dropIndex = to;
+        return OnDrop();
     }
 
     private void OnDragEnd()

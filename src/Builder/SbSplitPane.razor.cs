@@ -88,7 +88,7 @@ public partial class SbSplitPane : ComponentBase, IDisposable
         // second calc(70% - 4px); the 4px leaves room for the divider.
         var position = isFirst ? _splitPosition : 100 - _splitPosition;
         var dimension = Orientation == SbSplitOrientation.Horizontal ? "width" : "height";
-        return $"{dimension}: calc({position}% - 4px)";
+        return FormattableString.Invariant($"{dimension}: calc({position}% - 4px)");
     }
 
     private async Task StartDrag(MouseEventArgs e)
@@ -104,8 +104,11 @@ public partial class SbSplitPane : ComponentBase, IDisposable
     public async Task UpdatePosition(double position)
     {
         // Clamped to [MinFirstPane, 100 - MinSecondPane]. Example: with both minimums 10, 95
-        // becomes 90 and 3 becomes 10.
-        _splitPosition = Math.Max(MinFirstPane, Math.Min(100 - MinSecondPane, position));
+        // becomes 90 and 3 becomes 10. With Collapsible, a drag past a minimum collapses that
+        // pane instead: 3 becomes 0 and 95 becomes 100.
+        _splitPosition = Collapsible && position < MinFirstPane ? 0
+            : Collapsible && position > 100 - MinSecondPane ? 100
+            : Math.Max(MinFirstPane, Math.Min(100 - MinSecondPane, position));
         await SplitPositionChanged.InvokeAsync(_splitPosition);
         // Called from script, so rendering is marshalled onto the component's dispatcher.
         await InvokeAsync(StateHasChanged);

@@ -77,7 +77,7 @@ public class SbMetric : ComponentBase
             builder.OpenElement(19, "div");
             builder.AddAttribute(20, "class", "sb-metric__progress-bar");
             // The "0" format rounds to a whole percent, so 66.67 becomes 67.
-            builder.AddAttribute(21, "style", $"width: {percent.ToString("0")}%");
+            builder.AddAttribute(21, "style", $"width: {percent.ToString("0", System.Globalization.CultureInfo.InvariantCulture)}%");
             builder.CloseElement();
             builder.CloseElement();
         }

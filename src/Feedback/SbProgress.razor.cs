@@ -97,8 +97,8 @@ public class SbProgress : ComponentBase
         builder.AddAttribute(38, "r", "20");
         builder.AddAttribute(39, "fill", "none");
         builder.AddAttribute(40, "stroke-width", StrokeWidth);
-        builder.AddAttribute(41, "stroke-dasharray", Circumference);
-        builder.AddAttribute(42, "stroke-dashoffset", DashOffset);
+        builder.AddAttribute(41, "stroke-dasharray", Circumference.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        builder.AddAttribute(42, "stroke-dashoffset", DashOffset.ToString(System.Globalization.CultureInfo.InvariantCulture));
         // Rotates the ring so the stroke starts at the top instead of at the three o'clock
         // position.
         builder.AddAttribute(43, "transform", "rotate(-90 24 24)");
@@ -136,7 +136,7 @@ public class SbProgress : ComponentBase
     /// The bar width is clamped to 0–100 percent, but the label and aria-valuenow still show the
     /// raw Value.
     /// </summary>
-    private string BarStyle => Indeterminate ? "" : $"width: {Math.Clamp(Value, 0d, 100d)}%";
+    private string BarStyle => Indeterminate ? "" : FormattableString.Invariant($"width: {Math.Clamp(Value, 0d, 100d)}%");
 
     /// <summary>
     /// Builds the modifier classes from the enum names in lower case, for example "sb-progress

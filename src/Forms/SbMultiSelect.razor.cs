@@ -270,7 +270,7 @@ namespace ValdeRa.VelneNix.Components.Forms
                         builder.AddAttribute(45, "type", "button");
                         builder.AddAttribute(46, "class", GetOptionClass(isSelected));
                         builder.AddAttribute(47, "role", "option");
-                        builder.AddAttribute(48, "aria-selected", isSelected);
+                        builder.AddAttribute(48, "aria-selected", isSelected ? "true" : "false");
                         builder.AddAttribute(49, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ToggleItem(item)));
 
                         if (isSelected)

@@ -182,7 +182,7 @@ public class SbSelect<TItem, TValue> : ComponentBase, IDisposable
         builder.AddAttribute(12, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
         builder.AddAttribute(13, "disabled", Disabled);
         builder.AddAttribute(14, "aria-haspopup", "listbox");
-        builder.AddAttribute(15, "aria-expanded", _isOpen);
+        builder.AddAttribute(15, "aria-expanded", _isOpen ? "true" : "false");
         builder.AddAttribute(16, "aria-labelledby", Id);
 
         builder.OpenElement(17, "span");
@@ -244,7 +244,7 @@ public class SbSelect<TItem, TValue> : ComponentBase, IDisposable
                     builder.AddAttribute(41, "type", "button");
                     builder.AddAttribute(42, "class", GetOptionClass(isSelected));
                     builder.AddAttribute(43, "role", "option");
-                    builder.AddAttribute(44, "aria-selected", isSelected);
+                    builder.AddAttribute(44, "aria-selected", isSelected ? "true" : "false");
                     builder.AddAttribute(45, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectItem(item)));
                     if (ItemTemplate is not null)
                     {

@@ -276,7 +276,7 @@ namespace ValdeRa.VelneNix.Components.Forms
             __builder.AddAttribute(19, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
             __builder.AddAttribute(20, "disabled", Disabled);
             __builder.AddAttribute(21, "aria-haspopup", "listbox");
-            __builder.AddAttribute(22, "aria-expanded", _isOpen);
+            __builder.AddAttribute(22, "aria-expanded", _isOpen ? "true" : "false");
             __builder.AddAttribute(23, "aria-labelledby", Id);
 
             __builder.OpenElement(24, "span");
@@ -365,7 +365,7 @@ namespace ValdeRa.VelneNix.Components.Forms
                         __builder.AddAttribute(61, "type", "button");
                         __builder.AddAttribute(62, "class", GetOptionClass(isSelected, option.Disabled));
                         __builder.AddAttribute(63, "role", "option");
-                        __builder.AddAttribute(64, "aria-selected", isSelected);
+                        __builder.AddAttribute(64, "aria-selected", isSelected ? "true" : "false");
                         __builder.AddAttribute(65, "disabled", option.Disabled);
                         // Each option gets its own callback that captures its own option.
                         __builder.AddAttribute(66, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectOption(option)));

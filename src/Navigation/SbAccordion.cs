@@ -46,6 +46,8 @@ public class SbAccordion : ComponentBase {
         // others.
         if (item.DefaultExpanded && !_expandedItems.Contains(item)) {
             if (!Multiple) {
+                // The item closed here reads its state again when the accordion renders.
+                if (_expandedItems.Count > 0) StateHasChanged();
                 _expandedItems.Clear();
             }
             _expandedItems.Add(item);

@@ -46,7 +46,7 @@ public class SbAccordionItem : ComponentBase {
         builder.AddAttribute(4, "class", "sb-accordion-item__header");
         builder.AddAttribute(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Toggle));
         builder.AddAttribute(6, "disabled", Disabled);
-        builder.AddAttribute(7, "aria-expanded", _isExpanded);
+        builder.AddAttribute(7, "aria-expanded", _isExpanded ? "true" : "false");
         builder.AddAttribute(8, "aria-controls", _contentId);
 
         builder.OpenElement(9, "span");

@@ -8,7 +8,7 @@ namespace ValdeRa.VelneNix.Components.Navigation;
 /// A navigation link that marks itself active by comparing Href with the current URI, in the manner
 /// of NavLink.
 /// </summary>
-public class SbNavItem : ComponentBase {
+public class SbNavItem : ComponentBase, IDisposable {
     [Inject]
     private NavigationManager NavigationManager { get; set; } = default!;
 
@@ -38,6 +38,21 @@ public class SbNavItem : ComponentBase {
 
     [Parameter(CaptureUnmatchedValues = true)]
     public Dictionary<string, object>? AdditionalAttributes { get; set; }
+
+    /// <summary>
+    /// The active state is worked out on render, so the item renders again after each navigation.
+    /// </summary>
+    protected override void OnInitialized() {
+        NavigationManager.LocationChanged += OnLocationChanged;
+    }
+
+    private void OnLocationChanged(object? sender, LocationChangedEventArgs args) {
+        _ = InvokeAsync(StateHasChanged);
+    }
+
+    public void Dispose() {
+        NavigationManager.LocationChanged -= OnLocationChanged;
+    }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder) {
         builder.OpenElement(0, "a");

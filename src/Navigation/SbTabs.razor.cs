@@ -65,7 +65,7 @@ public class SbTabs : ComponentBase
             builder.AddAttribute(6, "type", "button");
             builder.AddAttribute(7, "class", "sb-tabs__tab " + (isActive ? "sb-tabs__tab--active" : "") + " " + (tab.Disabled ? "sb-tabs__tab--disabled" : ""));
             builder.AddAttribute(8, "role", "tab");
-            builder.AddAttribute(9, "aria-selected", isActive);
+            builder.AddAttribute(9, "aria-selected", isActive ? "true" : "false");
             // Each panel's random id links its tab button to the matching tabpanel element for
             // assistive technology.
             builder.AddAttribute(10, "aria-controls", tab.PanelId);
@@ -179,7 +179,11 @@ public class SbTabs : ComponentBase
         // to another tab.
         tab.MarkActivated();
         var index = _tabs.IndexOf(tab);
-        
+        // Both values are kept locally too, so a host that binds neither keeps the chosen tab
+        // when it re-renders.
+        ActiveIndex = index;
+        ActiveTab = tab.Id;
+
         // Both callbacks are raised so that either binding, by index or by id, stays in sync.
         await ActiveIndexChanged.InvokeAsync(index);
         await ActiveTabChanged.InvokeAsync(tab.Id);

@@ -83,6 +83,8 @@ public class SbTreeView<TItem> : ComponentBase
         // SelectedItem is set locally so the highlight updates even when SelectedItemChanged is
         // not bound.
         SelectedItem = item;
+        // The whole tree renders again, so the node chosen before loses its highlight.
+        StateHasChanged();
         await SelectedItemChanged.InvokeAsync(item);
     }
 

@@ -74,7 +74,7 @@ public class SbTreeViewNode<TItem> : ComponentBase
 		// Level counts from zero while aria-level counts from one, so a root node reports 1.
 		builder.AddAttribute(3, "aria-level", (object)(Level + 1));
 		// A null value omits the attribute, so leaf nodes carry no aria-expanded at all.
-		builder.AddAttribute(4, "aria-expanded", hasChildren ? (object)isExpanded : null);
+		builder.AddAttribute(4, "aria-expanded", hasChildren ? (isExpanded ? "true" : "false") : null);
 
 		builder.OpenElement(5, "div");
 		builder.AddAttribute(6, "class", "sb-treeview-node__content " + (isSelected ? "sb-treeview-node__content--selected" : ""));

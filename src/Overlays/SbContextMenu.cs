@@ -78,9 +78,9 @@ public class SbContextMenu : ComponentBase, IDisposable
 
             builder.OpenElement(9, "div");
             builder.AddAttribute(10, "class", $"sb-context-menu {this.Class}");
-            // The values are formatted with the current culture, so a culture that uses a comma as
-            // the decimal separator would produce an invalid CSS length.
-            builder.AddAttribute(11, "style", $"left: {_x}px; top: {_y}px");
+            // The values are formatted with the invariant culture, so a culture that uses a comma
+            // as the decimal separator still produces a valid CSS length.
+            builder.AddAttribute(11, "style", FormattableString.Invariant($"left: {_x}px; top: {_y}px"));
             // Keeps clicks inside the menu from bubbling to the overlay. Otherwise every menu
             // click would close the menu before its own handler runs.
             builder.AddEventStopPropagationAttribute(12, "onclick", true);

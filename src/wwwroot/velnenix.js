@@ -157,6 +157,20 @@
             }
         },
 
+        resizable: {
+            // Reports the pointer position while it moves, then StopResize on release.
+            startResize(dotNetRef) {
+                const previousSelect = document.body.style.userSelect;
+                document.body.style.userSelect = "none";
+                trackPointer(event => {
+                    dotNetRef.invokeMethodAsync("OnResizeMove", event.clientX, event.clientY);
+                }, () => {
+                    document.body.style.userSelect = previousSelect;
+                    dotNetRef.invokeMethodAsync("StopResize");
+                });
+            }
+        },
+
         dataGrid: {
             // Reports column widths while the pointer moves, then the final width on release.
             startResize(dotNetRef, field, clientX, startWidth, minWidth, maxWidth) {
