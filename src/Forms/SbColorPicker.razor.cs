@@ -369,7 +369,7 @@ public class SbColorPicker : ComponentBase, IDisposable
                 {
                     // Opacity 0 to 100 becomes alpha 0 to 255, for example 50 gives round(127.5) =
                     // 128, written as "80", and "#ff0000" becomes "#ff000080".
-                    int alpha = (int)Math.Round(_opacity * 2.55);
+                    int alpha = (int)Math.Round(_opacity * 255 / 100.0);
                     finalValue += alpha.ToString("X2");
                 }
             }
@@ -392,13 +392,13 @@ public class SbColorPicker : ComponentBase, IDisposable
         }
 
         // Only a nine-character "#rrggbbaa" is split, and only when ShowOpacity is on; for example
-        // "80" gives 128 / 2.55, which rounds to 50.
+        // "80" gives 128 × 100 / 255, which rounds to 50.
         if (value.Length == 9 && value.StartsWith("#") && ShowOpacity)
         {
             _tempValue = value.Substring(0, 7);
             if (int.TryParse(value.Substring(7, 2), System.Globalization.NumberStyles.HexNumber, null, out var opacity))
             {
-                _opacity = (int)Math.Round(opacity / 2.55);
+                _opacity = (int)Math.Round(opacity * 100 / 255.0);
             }
         }
         else

@@ -528,13 +528,13 @@ public class SbDatePicker : ComponentBase, IDisposable
     {
         // Month stepping uses the culture's calendar so Persian months move by Persian month
         // lengths rather than Gregorian ones.
-        _displayMonth = _culture.Calendar.AddMonths(_displayMonth, -1);
+        _displayMonth = _culture.DateTimeFormat.Calendar.AddMonths(_displayMonth, -1);
         UpdateCalendarDays();
     }
 
     private void NextMonth()
     {
-        _displayMonth = _culture.Calendar.AddMonths(_displayMonth, 1);
+        _displayMonth = _culture.DateTimeFormat.Calendar.AddMonths(_displayMonth, 1);
         UpdateCalendarDays();
     }
 
@@ -559,7 +559,7 @@ public class SbDatePicker : ComponentBase, IDisposable
     private void SelectMonth(int month)
     {
         var year = SbCalendarHelper.GetYear(_displayMonth, _culture);
-        _displayMonth = _culture.Calendar.ToDateTime(year, month, 1, 0, 0, 0, 0);
+        _displayMonth = _culture.DateTimeFormat.Calendar.ToDateTime(year, month, 1, 0, 0, 0, 0);
         _viewMode = ViewMode.Days;
         UpdateCalendarDays();
     }
@@ -573,7 +573,7 @@ public class SbDatePicker : ComponentBase, IDisposable
         var month = SbCalendarHelper.GetMonth(_displayMonth, _culture);
         // Keeping the current month number when switching years assumes that month exists in the
         // chosen year of the culture's calendar.
-        _displayMonth = _culture.Calendar.ToDateTime(year, month, 1, 0, 0, 0, 0);
+        _displayMonth = _culture.DateTimeFormat.Calendar.ToDateTime(year, month, 1, 0, 0, 0, 0);
         _viewMode = ViewMode.Months;
     }
 

@@ -518,7 +518,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
             : SbCalendarHelper.GetMonthStart(System.DateTime.Today, _culture);
         
         // Right calendar shows next month
-        _rightDisplayMonth = _culture.Calendar.AddMonths(_displayMonth, 1);
+        _rightDisplayMonth = _culture.DateTimeFormat.Calendar.AddMonths(_displayMonth, 1);
         
         UpdateCalendarDays();
     }
@@ -870,7 +870,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
         
         // Update display months to show range
         _displayMonth = SbCalendarHelper.GetMonthStart(start, _culture);
-        _rightDisplayMonth = _culture.Calendar.AddMonths(_displayMonth, 1);
+        _rightDisplayMonth = _culture.DateTimeFormat.Calendar.AddMonths(_displayMonth, 1);
         UpdateCalendarDays();
     }
     
@@ -885,7 +885,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
         _endDate = today;
         
         _displayMonth = _startDate.Value;
-        _rightDisplayMonth = _culture.Calendar.AddMonths(_displayMonth, 1);
+        _rightDisplayMonth = _culture.DateTimeFormat.Calendar.AddMonths(_displayMonth, 1);
         UpdateCalendarDays();
     }
     
@@ -904,7 +904,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
         _endDate = lastDayOfLastMonth;
         
         _displayMonth = firstDayOfLastMonth;
-        _rightDisplayMonth = _culture.Calendar.AddMonths(_displayMonth, 1);
+        _rightDisplayMonth = _culture.DateTimeFormat.Calendar.AddMonths(_displayMonth, 1);
         UpdateCalendarDays();
     }
 
@@ -913,8 +913,8 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// </summary>
     private void PreviousMonth()
     {
-        _displayMonth = _culture.Calendar.AddMonths(_displayMonth, -1);
-        _rightDisplayMonth = _culture.Calendar.AddMonths(_displayMonth, 1);
+        _displayMonth = _culture.DateTimeFormat.Calendar.AddMonths(_displayMonth, -1);
+        _rightDisplayMonth = _culture.DateTimeFormat.Calendar.AddMonths(_displayMonth, 1);
         UpdateCalendarDays();
     }
 
@@ -923,10 +923,10 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// </summary>
     private void NextMonth()
     {
-        _displayMonth = _culture.Calendar.AddMonths(_displayMonth, 1);
+        _displayMonth = _culture.DateTimeFormat.Calendar.AddMonths(_displayMonth, 1);
         // Only the left month moves by one. The right month is rederived from it so the two
         // calendars stay adjacent.
-        _rightDisplayMonth = _culture.Calendar.AddMonths(_displayMonth, 1);
+        _rightDisplayMonth = _culture.DateTimeFormat.Calendar.AddMonths(_displayMonth, 1);
         UpdateCalendarDays();
     }
     #endregion

@@ -47,7 +47,7 @@ public class SbFieldError : ComponentBase, IDisposable
             foreach (var error in _errors)
             {
                 builder.OpenElement(1, "span");
-                builder.AddAttribute(2, "class", "sb-field-error");
+                builder.AddAttribute(2, "class", "sb-field-error " + Class);
                 builder.AddContent(3, error);
                 builder.CloseElement();
             }

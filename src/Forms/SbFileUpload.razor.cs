@@ -67,7 +67,7 @@ public class SbFileUpload : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", "sb-file-upload");
+        builder.AddAttribute(1, "class", "sb-file-upload " + Class);
 
         builder.OpenElement(2, "label");
         builder.AddAttribute(3, "class", DropzoneCssClass);
@@ -120,6 +120,13 @@ public class SbFileUpload : ComponentBase
 
             foreach (var file in _files)
             {
+                // A FileItemTemplate draws the whole row in place of the default one.
+                if (FileItemTemplate is not null)
+                {
+                    builder.AddContent(46, FileItemTemplate(file));
+                    continue;
+                }
+
                 builder.OpenElement(27, "div");
                 builder.AddAttribute(28, "class", "sb-file-upload__item");
                 builder.AddMarkupContent(29, "<span class=\"sb-file-upload__item-icon\"><svg width=\"20\" height=\"20\" viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-width=\"2\"><path d=\"M13 2H6a2 2 0 00-2 2v16a2 2 0 002 2h12a2 2 0 002-2V9z\"></path>\n                            <path d=\"M13 2v7h7\"></path></svg></span>\n                    ");
@@ -164,10 +171,9 @@ public class SbFileUpload : ComponentBase
 
     private async Task HandleFilesSelected(InputFileChangeEventArgs args)
     {
-        // Without MaxFiles, up to 100 files are read from one pick; more than that makes
-        // GetMultipleFiles throw.
+        // Every file of the pick is read; the MaxFiles guard below keeps the first ones.
         var files = Multiple
-            ? args.GetMultipleFiles(MaxFiles.GetValueOrDefault(100))
+            ? args.GetMultipleFiles(args.FileCount)
             : new[] { args.File };
 
         // Files are taken in order: an oversized file is skipped silently, and once the list

@@ -196,7 +196,10 @@ namespace ValdeRa.VelneNix.Components.Forms
                     builder.AddAttribute(15, "class", "sb-multi-select__chip");
                     // When no item in Items matches the value, the chip is rendered without text
                     // but still has its remove button.
-                    if (chipItem != null)
+                    // A ChipTemplate, when set, draws the chip's content instead of the text.
+                    if (chipItem != null && ChipTemplate is not null)
+                        builder.AddContent(16, ChipTemplate(chipItem));
+                    else if (chipItem != null)
                         builder.AddContent(16, TextField(chipItem));
 
                     builder.OpenElement(17, "button");

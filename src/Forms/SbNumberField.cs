@@ -407,8 +407,9 @@ public class SbNumberField<TNumber> : ComponentBase where TNumber : struct, ICom
     private static TNumber GetDefaultStep()
     {
         var type = typeof(TNumber);
+        // The 1 is converted to the field's type, since a boxed int unboxes only as int.
         if (type == typeof(int) || type == typeof(long) || type == typeof(short) || type == typeof(byte))
-            return (TNumber)(object)1;
+            return (TNumber)Convert.ChangeType(1, type, CultureInfo.InvariantCulture);
         if (type == typeof(float))
             return (TNumber)(object)1f;
         if (type == typeof(double))

@@ -537,6 +537,16 @@ public partial class SbRichTextEditor
         await InvokeAsync(StateHasChanged);
     }
 
+    /// <summary>
+    /// A file chosen in the image dialog goes to the host's OnImageUpload; the answer's Url and
+    /// Alt fill the dialog's fields and are inserted as any image is.
+    /// </summary>
+    private async Task OnImageFileChosenAsync(InputFileChangeEventArgs e) {
+        var result = await OnImageUpload!(e.File);
+        _imageUrl = result.Url ?? "";
+        _imageAlt = result.Alt ?? _imageAlt;
+    }
+
     private async Task ApplyImageAsync() {
         if (_editorInterop == null || string.IsNullOrEmpty(_editorId)) {
             return;
@@ -802,6 +812,12 @@ public partial class SbRichTextEditor
             return;
         }
         await _editorInterop.SetContentAsync(_editorId, content, (mode ?? Mode));
+        // The script sets content silently, so no edit reports it: the new content is read back
+        // in the editor's Mode and the bound Value follows at once.
+        var value = await _editorInterop.GetContentAsync(_editorId, Mode);
+        _previousValue = value;
+        Value = value;
+        await ValueChanged.InvokeAsync(Value);
     }
 
     public async Task FocusAsync() {

@@ -159,7 +159,7 @@ public class SbSelect<TItem, TValue> : ComponentBase, IDisposable
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", "sb-select-anchor");
+        builder.AddAttribute(1, "class", "sb-select-anchor " + Class);
         builder.AddElementReferenceCapture(2, reference => _anchorRef = reference);
 
         if (!string.IsNullOrEmpty(Label))
@@ -206,6 +206,23 @@ public class SbSelect<TItem, TValue> : ComponentBase, IDisposable
         builder.CloseElement();
 
         builder.CloseElement();
+
+        // A clear button beside the trigger, as SbSimpleSelect has, reports the default value.
+        if (Clearable && HasValue && !Disabled)
+        {
+            builder.OpenRegion(25);
+            builder.OpenElement(0, "button");
+            builder.AddAttribute(1, "type", "button");
+            builder.AddAttribute(2, "class", "sb-select-trigger__clear");
+            builder.AddAttribute(3, "aria-label", L["Clear"].Value);
+            builder.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ValueChanged.InvokeAsync(default!)));
+            builder.OpenComponent<SbIcon>(5);
+            builder.AddComponentParameter(6, "Name", "x");
+            builder.AddComponentParameter(7, "Size", SbSize.Sm);
+            builder.CloseComponent();
+            builder.CloseElement();
+            builder.CloseRegion();
+        }
 
         if (_isOpen)
         {

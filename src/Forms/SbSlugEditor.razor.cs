@@ -179,7 +179,9 @@ public class SbSlugEditor : ComponentBase
             return;
         }
 
+        // Value is set first, as SbSwitch does, so the check below reads the new slug.
         var slug = Slugify(SourceText);
+        Value = slug;
         await ValueChanged.InvokeAsync(slug);
         await ValidateSlug();
     }

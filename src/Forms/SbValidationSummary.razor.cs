@@ -40,7 +40,7 @@ public class SbValidationSummary : ComponentBase, IDisposable
         if (!_errors.Any()) return;
 
         builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", "sb-validation-summary");
+        builder.AddAttribute(1, "class", "sb-validation-summary " + Class);
         builder.AddAttribute(2, "role", "alert");
 
         if (!string.IsNullOrEmpty(Title))

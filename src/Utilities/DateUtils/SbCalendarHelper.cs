@@ -4,9 +4,9 @@ namespace ValdeRa.VelneNix.Utilities.DateUtils;
 
 /// <summary>
 /// Calendar arithmetic for the date pickers, done through .NET's own calendars: the Persian
-/// culture with <see cref="PersianCalendar"/> for Jalali, the current culture for Gregorian. Dates
-/// stay <see cref="DateTime"/> values; only months, years, names and formatting follow the
-/// culture's calendar.
+/// culture with <see cref="PersianCalendar"/> for Jalali, the current culture with a Gregorian
+/// calendar for Gregorian. Dates stay <see cref="DateTime"/> values; only months, years, names
+/// and formatting follow the culture's calendar.
 /// </summary>
 public static class SbCalendarHelper
 {
@@ -28,7 +28,24 @@ public static class SbCalendarHelper
 
     /// <summary>The culture whose calendar, names and formats a picker uses.</summary>
     public static CultureInfo GetCulture(SbCalendarSystem calendarSystem) =>
-        calendarSystem == SbCalendarSystem.Jalali ? PersianCulture.Value : CultureInfo.CurrentCulture;
+        calendarSystem == SbCalendarSystem.Jalali ? PersianCulture.Value : GetGregorianCulture();
+
+    /// <summary>
+    /// The current culture where its calendar is Gregorian. A culture whose default calendar is
+    /// another (ar-SA's Um al-Qura, fa-IR's Persian) gets its own Gregorian calendar, and one
+    /// without any gets the invariant culture.
+    /// </summary>
+    private static CultureInfo GetGregorianCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        if (culture.DateTimeFormat.Calendar is GregorianCalendar) return culture;
+
+        var gregorian = culture.OptionalCalendars.OfType<GregorianCalendar>().FirstOrDefault();
+        if (gregorian is null) return CultureInfo.InvariantCulture;
+        var clone = (CultureInfo)culture.Clone();
+        clone.DateTimeFormat.Calendar = gregorian;
+        return CultureInfo.ReadOnly(clone);
+    }
 
     /// <summary>Whether the calendar's culture is written right to left.</summary>
     public static bool IsRtl(SbCalendarSystem calendarSystem) =>
@@ -43,7 +60,7 @@ public static class SbCalendarHelper
 
     /// <summary>The first day of the month that holds <paramref name="date"/>, in the culture's calendar.</summary>
     public static DateTime GetMonthStart(DateTime date, CultureInfo culture) =>
-        culture.Calendar.AddDays(date.Date, 1 - culture.Calendar.GetDayOfMonth(date));
+        culture.DateTimeFormat.Calendar.AddDays(date.Date, 1 - culture.DateTimeFormat.Calendar.GetDayOfMonth(date));
 
     /// <summary>
     /// The days a month view shows: the days of the previous month that fill the first week, the
@@ -58,13 +75,13 @@ public static class SbCalendarHelper
     }
 
     /// <summary>The month number (1-based) in the culture's calendar.</summary>
-    public static int GetMonth(DateTime date, CultureInfo culture) => culture.Calendar.GetMonth(date);
+    public static int GetMonth(DateTime date, CultureInfo culture) => culture.DateTimeFormat.Calendar.GetMonth(date);
 
     /// <summary>The year in the culture's calendar.</summary>
-    public static int GetYear(DateTime date, CultureInfo culture) => culture.Calendar.GetYear(date);
+    public static int GetYear(DateTime date, CultureInfo culture) => culture.DateTimeFormat.Calendar.GetYear(date);
 
     /// <summary>The day of the month in the culture's calendar.</summary>
-    public static int GetDayOfMonth(DateTime date, CultureInfo culture) => culture.Calendar.GetDayOfMonth(date);
+    public static int GetDayOfMonth(DateTime date, CultureInfo culture) => culture.DateTimeFormat.Calendar.GetDayOfMonth(date);
 
     /// <summary>The name of the month that holds <paramref name="date"/>.</summary>
     public static string GetMonthName(DateTime date, CultureInfo culture) =>
