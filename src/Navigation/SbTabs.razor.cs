@@ -180,9 +180,10 @@ public class SbTabs : ComponentBase
         tab.MarkActivated();
         var index = _tabs.IndexOf(tab);
         // Both values are kept locally too, so a host that binds neither keeps the chosen tab
-        // when it re-renders.
+        // when it re-renders. ActiveTab follows only where it is in use, since it wins over
+        // ActiveIndex, so a host that sets ActiveIndex later still moves the tabs.
         ActiveIndex = index;
-        ActiveTab = tab.Id;
+        if (!string.IsNullOrEmpty(ActiveTab)) ActiveTab = tab.Id;
 
         // Both callbacks are raised so that either binding, by index or by id, stays in sync.
         await ActiveIndexChanged.InvokeAsync(index);
