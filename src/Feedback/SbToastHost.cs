@@ -114,7 +114,7 @@ public class SbToastHost : ComponentBase, IDisposable
         };
 
         // Enforce max toasts limit
-        while (_toasts.Count >= MaxToasts)
+        while (_toasts.Count > 0 && _toasts.Count >= MaxToasts)
         {
             // Eviction skips the leaving animation and removes the oldest toast at once. If
             // MaxToasts is zero or negative, the list is emptied and the new toast is still added,

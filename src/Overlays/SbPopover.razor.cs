@@ -173,6 +173,7 @@ public class SbPopover : ComponentBase, IDisposable
     {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "sb-popover-anchor");
+        builder.AddAttribute(1, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
         builder.AddElementReferenceCapture(2, value => _anchorRef = value);
         builder.AddContent(3, AnchorContent);
 
@@ -182,7 +183,6 @@ public class SbPopover : ComponentBase, IDisposable
             builder.AddAttribute(5, "class", PopoverCssClass);
             builder.AddAttribute(6, "style", PopoverStyle);
             builder.AddEventStopPropagationAttribute(7, "onclick", true);
-            builder.AddAttribute(7, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
             builder.AddMultipleAttributes(8, AdditionalAttributes);
             builder.AddElementReferenceCapture(9, value => _popoverRef = value);
             builder.AddContent(10, ChildContent);
@@ -283,7 +283,7 @@ public class SbPopover : ComponentBase, IDisposable
 
     private async Task HandleKeyDown(KeyboardEventArgs args)
     {
-        if (args.Key == "Escape" && CloseOnEscape)
+        if (args.Key == "Escape" && CloseOnEscape && Open)
         {
             await OpenChanged.InvokeAsync(false);
         }
