@@ -192,8 +192,8 @@ public class SbAddButton : ComponentBase, System.IDisposable
 
         if (_isOpen)
         {
-            // The reference lets script call OnClickAway on this instance.
-            _dotNetRef = DotNetObjectReference.Create(this);
+            // The reference lets script call OnClickAway on this instance; one serves every open.
+            _dotNetRef ??= DotNetObjectReference.Create(this);
             await JSRuntime.InvokeVoidAsync("VelneNix.clickAway.register", _containerRef, _dotNetRef, "OnClickAway");
         }
         else
@@ -229,10 +229,12 @@ public class SbAddButton : ComponentBase, System.IDisposable
     }
 
     /// <summary>
-    /// Releases the .NET reference so script can no longer call into this instance.
+    /// Removes any click-away listening (a click-away close leaves it registered) and releases the
+    /// .NET reference so script can no longer call into this instance.
     /// </summary>
     public void Dispose()
     {
+        if (_dotNetRef != null) _ = JSRuntime.InvokeVoidAsync("VelneNix.clickAway.unregister", _containerRef);
         _dotNetRef?.Dispose();
     }
 }

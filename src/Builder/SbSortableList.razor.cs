@@ -77,7 +77,11 @@ public partial class SbSortableList<TItem> : ComponentBase
             }
             __builder.OpenElement(14, "div");
             __builder.AddAttribute(15, "class", "sb-sortable-list__content");
-            __builder.AddContent(16, ItemTemplate.Invoke(item));
+            // Without an ItemTemplate the item's own text is shown.
+            if (ItemTemplate != null)
+                __builder.AddContent(16, ItemTemplate.Invoke(item));
+            else
+                __builder.AddContent(16, item?.ToString());
             __builder.CloseElement();
             if (Removable)
             {

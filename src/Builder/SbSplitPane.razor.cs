@@ -94,8 +94,9 @@ public partial class SbSplitPane : ComponentBase, IDisposable
     private async Task StartDrag(MouseEventArgs e)
     {
         _isDragging = true;
-        // Script holds this reference to call UpdatePosition and EndDrag while the mouse moves.
-        _dotNetRef = DotNetObjectReference.Create(this);
+        // Script holds this reference to call UpdatePosition and EndDrag while the mouse moves;
+        // one serves every drag.
+        _dotNetRef ??= DotNetObjectReference.Create(this);
         await JSRuntime.InvokeVoidAsync("VelneNix.splitPane.startDrag", 
             _containerRef, _dotNetRef, Orientation.ToString().ToLower());
     }

@@ -104,9 +104,11 @@ public class SbNavItem : ComponentBase, IDisposable {
                 return string.IsNullOrEmpty(currentPath);
             }
 
-            // A plain string prefix with no segment boundary, so Href "order" is also active at
-            // "orders/5"; query and fragment stay part of the path.
-            return currentPath.StartsWith(targetPath, StringComparison.OrdinalIgnoreCase);
+            // The prefix must end at a segment boundary, as with NavLink, so Href "orders" is
+            // active at "orders/5" and "orders?page=2" but Href "order" is not.
+            return currentPath.StartsWith(targetPath, StringComparison.OrdinalIgnoreCase)
+                && (currentPath.Length == targetPath.Length || targetPath.EndsWith('/')
+                    || currentPath[targetPath.Length] is '/' or '?' or '#');
         }
     }
 
