@@ -332,8 +332,9 @@ public class SbColumnFilterMenu : ComponentBase
         if (CurrentFilter != null)
         {
             _selectedOperator = CurrentFilter.Operator;
-            _filterValue = CurrentFilter.Value?.ToString();
-            _filterValue2 = CurrentFilter.Value2?.ToString();
+            // Written back in the invariant form that ConvertValue reads.
+            _filterValue = Convert.ToString(CurrentFilter.Value, CultureInfo.InvariantCulture);
+            _filterValue2 = Convert.ToString(CurrentFilter.Value2, CultureInfo.InvariantCulture);
         }
         else
         {
@@ -403,8 +404,9 @@ public class SbColumnFilterMenu : ComponentBase
     }
 
     /// <summary>
-    /// Parsing uses the current culture. Any parse failure, or a type not listed, returns the raw
-    /// string, so the filter may carry a string value for a numeric or date column.
+    /// Parsing uses the invariant culture, the form in which number and date inputs send their
+    /// values. Any parse failure, or a type not listed, returns the raw string, so the filter may
+    /// carry a string value for a numeric or date column.
     /// </summary>
     private object? ConvertValue(string? value)
     {
@@ -413,14 +415,15 @@ public class SbColumnFilterMenu : ComponentBase
         try
         {
             var underlyingType = Nullable.GetUnderlyingType(FieldType) ?? FieldType;
+            var invariant = CultureInfo.InvariantCulture;
 
-            if (underlyingType == typeof(int)) return int.Parse(value);
-            if (underlyingType == typeof(long)) return long.Parse(value);
-            if (underlyingType == typeof(decimal)) return decimal.Parse(value);
-            if (underlyingType == typeof(double)) return double.Parse(value);
-            if (underlyingType == typeof(float)) return float.Parse(value);
-            if (underlyingType == typeof(DateTime)) return DateTime.Parse(value);
-            if (underlyingType == typeof(DateOnly)) return DateOnly.Parse(value);
+            if (underlyingType == typeof(int)) return int.Parse(value, invariant);
+            if (underlyingType == typeof(long)) return long.Parse(value, invariant);
+            if (underlyingType == typeof(decimal)) return decimal.Parse(value, invariant);
+            if (underlyingType == typeof(double)) return double.Parse(value, invariant);
+            if (underlyingType == typeof(float)) return float.Parse(value, invariant);
+            if (underlyingType == typeof(DateTime)) return DateTime.Parse(value, invariant);
+            if (underlyingType == typeof(DateOnly)) return DateOnly.Parse(value, invariant);
             if (underlyingType == typeof(bool)) return bool.Parse(value);
 
             return value;

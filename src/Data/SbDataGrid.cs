@@ -41,6 +41,7 @@ public class SbDataGrid<TItem> : ComponentBase, IAsyncDisposable
     private Dictionary<string, ElementReference> _headerRefs = [];
     private int _focusedRowIndex = 0;
     private string? _screenReaderAnnouncement;
+    private int _announcementCount;
     private Dictionary<string, int> _columnWidths = [];
     private string? _resizingColumn;
     private DotNetObjectReference<SbDataGrid<TItem>>? _dotNetRef;
@@ -1132,7 +1133,9 @@ public class SbDataGrid<TItem> : ComponentBase, IAsyncDisposable
                 handled = true;
                 break;
             case " ":
-                await HandleSpaceKey();
+                // While a row is edited, a space belongs to the editor being typed in.
+                if (!IsEditing)
+                    await HandleSpaceKey();
                 handled = true;
                 break;
             // Escape is marked handled even when nothing is being edited, so the grid re-renders
@@ -1176,8 +1179,9 @@ public class SbDataGrid<TItem> : ComponentBase, IAsyncDisposable
         
         var visibleCols = _columns.Where(c => c.Visible).ToList();
         // This maps the focused aria index back to the visible data columns by removing the
-        // leading selection column, so for example index 3 with selection on gives data column 1.
-        var colIndex = _focusedColIndex - 1 - (SelectionMode != SbSelectionMode.None ? 1 : 0);
+        // leading expand and selection columns, so for example index 3 with selection on gives
+        // data column 1.
+        var colIndex = _focusedColIndex - 1 - (DetailTemplate is not null ? 1 : 0) - (SelectionMode != SbSelectionMode.None ? 1 : 0);
         if (colIndex >= 0 && colIndex < visibleCols.Count)
             AnnounceToScreenReader($"Column: {visibleCols[colIndex].Title}");
 
@@ -1227,13 +1231,15 @@ public class SbDataGrid<TItem> : ComponentBase, IAsyncDisposable
     private void AnnounceToScreenReader(string message)
     {
         _screenReaderAnnouncement = message;
+        var announcement = ++_announcementCount;
         StateHasChanged();
-        // Clear after announcement
-        _ = Task.Delay(100).ContinueWith(_ =>
+        // Clear after announcement, on the renderer's context, unless a newer one has come since.
+        _ = Task.Delay(100).ContinueWith(_ => InvokeAsync(() =>
         {
+            if (announcement != _announcementCount) return;
             _screenReaderAnnouncement = null;
-            _ = InvokeAsync(StateHasChanged);
-        });
+            StateHasChanged();
+        }));
     }
 
     /// <summary>Focuses the specified row for keyboard navigation.</summary>

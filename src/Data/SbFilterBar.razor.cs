@@ -10,7 +10,7 @@ namespace ValdeRa.VelneNix.Components.Data;
 /// user change. The numeric sequence arguments passed to the builder let Blazor match elements
 /// between renders, so each call site must keep a fixed number.
 /// </summary>
-public class SbFilterBar : ComponentBase
+public class SbFilterBar : ComponentBase, IDisposable
 {
     private System.Timers.Timer? _debounceTimer;
     [Inject] private IStringLocalizer<Localization.VelneNixResource> L { get; set; } = default!;
@@ -213,5 +213,13 @@ public class SbFilterBar : ComponentBase
         ActiveFilters.Add(filter);
         
         await ActiveFiltersChanged.InvokeAsync(ActiveFilters);
+    }
+
+    /// <summary>
+    /// Stops a pending search so it does not fire after the bar is gone.
+    /// </summary>
+    public void Dispose()
+    {
+        _debounceTimer?.Dispose();
     }
 }

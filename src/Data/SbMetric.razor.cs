@@ -70,8 +70,8 @@ public class SbMetric : ComponentBase
         if (ShowProgress && Max.HasValue)
         {
             // For example, Value 45 and Max 60 give 75, so the width is "width: 75%". The value is
-            // not clamped, so Value 90 with Max 60 gives 150%.
-            var percent = Value / Max.Value * 100;
+            // not clamped, so Value 90 with Max 60 gives 150%. A Max of 0 gives an empty bar.
+            var percent = Max.Value == 0 ? 0 : Value / Max.Value * 100;
             builder.OpenElement(17, "div");
             builder.AddAttribute(18, "class", "sb-metric__progress");
             builder.OpenElement(19, "div");
