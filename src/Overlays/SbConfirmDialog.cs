@@ -239,8 +239,9 @@ public class SbConfirmDialog : ComponentBase
     /// <returns>True if confirmed, false if cancelled.</returns>
     public Task<bool> ShowAsync()
     {
-        // A new source is created on every call. A task from an earlier call that is still pending
-        // is never completed.
+        // A new source is created on every call; a task from an earlier call that is still pending
+        // is answered false, as a cancel would.
+        _tcs?.TrySetResult(false);
         _tcs = new TaskCompletionSource<bool>();
         _isOpen = true;
         StateHasChanged();
@@ -257,11 +258,12 @@ public class SbConfirmDialog : ComponentBase
     }
 
     /// <summary>
-    /// Closes the confirm dialog.
+    /// Closes the confirm dialog; a pending ShowAsync answers false.
     /// </summary>
     public void Close()
     {
         _isOpen = false;
+        _tcs?.TrySetResult(false);
         StateHasChanged();
     }
 

@@ -97,6 +97,9 @@ public class SbMenuItem : ComponentBase, IDisposable
         builder.AddAttribute(5, "tabindex", Disabled ? -1 : 0);
         builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleClick));
         builder.AddAttribute(7, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
+        // The browser's own click for Enter and Space is prevented, so HandleKeyDown alone
+        // activates the item from the keyboard.
+        builder.AddEventPreventDefaultAttribute(7, "onkeydown", true);
         builder.AddElementReferenceCapture(8, value => _elementRef = value);
 
         if (Icon != null)

@@ -309,6 +309,8 @@ public class SbPopover : ComponentBase, IDisposable
     /// <inheritdoc />
     public void Dispose()
     {
+        // A click-away registration still in place goes with the component.
+        if (_dotNetRef != null) _ = JSRuntime.InvokeVoidAsync("VelneNix.clickAway.unregister", _anchorRef);
         _dotNetRef?.Dispose();
     }
 }

@@ -90,14 +90,17 @@ public class SbTooltip : ComponentBase, IDisposable {
         _hideTimer?.Stop();
 
         if (Delay > 0) {
-            // Each call makes a new timer and replaces the reference, so an earlier show timer
-            // that was never stopped can still fire.
+            // Each call makes a new timer and replaces the reference, so an earlier show timer is
+            // disposed first and cannot fire.
+            _showTimer?.Dispose();
             _showTimer = new TimersTimer(Delay);
             _showTimer.Elapsed += (_, _) => {
-                _isVisible = true;
-                // Elapsed runs on a thread-pool thread, so rendering has to be marshalled back
-                // through InvokeAsync.
-                _ = InvokeAsync(StateHasChanged);
+                // Elapsed runs on a thread-pool thread, so the state change and the render are
+                // marshalled back through InvokeAsync.
+                _ = InvokeAsync(() => {
+                    _isVisible = true;
+                    StateHasChanged();
+                });
                 _showTimer?.Dispose();
             };
             _showTimer.AutoReset = false;
@@ -114,10 +117,13 @@ public class SbTooltip : ComponentBase, IDisposable {
         _showTimer?.Stop();
 
         if (HideDelay > 0) {
+            _hideTimer?.Dispose();
             _hideTimer = new TimersTimer(HideDelay);
             _hideTimer.Elapsed += (_, _) => {
-                _isVisible = false;
-                _ = InvokeAsync(StateHasChanged);
+                _ = InvokeAsync(() => {
+                    _isVisible = false;
+                    StateHasChanged();
+                });
                 _hideTimer?.Dispose();
             };
             _hideTimer.AutoReset = false;
