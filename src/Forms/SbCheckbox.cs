@@ -171,9 +171,9 @@ public class SbCheckbox : ComponentBase
 
     private string GetAriaChecked()
     {
-        // Partial state is reported as "mixed" even when Value is true, while the box shows the
-        // check icon because Value is tested first below.
-        if (Indeterminate) return "mixed";
+        // Partial state is reported as "mixed" only while unchecked, since the box shows the check
+        // icon when Value is true, as tested first below.
+        if (Indeterminate && !Value) return "mixed";
         return Value ? "true" : "false";
     }
 

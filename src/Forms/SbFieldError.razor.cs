@@ -17,6 +17,8 @@ public class SbFieldError : ComponentBase, IDisposable
     [CascadingParameter]
     private EditContext? EditContext { get; set; }
 
+    private EditContext? _subscribedContext;
+
     [Parameter]
     public Expression<Func<object>>? For { get; set; }
 
@@ -63,12 +65,20 @@ public class SbFieldError : ComponentBase, IDisposable
         if (EditContext != null)
         {
             EditContext.OnValidationStateChanged += HandleValidationStateChanged;
+            _subscribedContext = EditContext;
             UpdateErrors();
         }
     }
 
     protected override void OnParametersSet()
     {
+        // A replaced EditContext (the form's model changed) takes over the subscription.
+        if (EditContext != _subscribedContext)
+        {
+            if (_subscribedContext != null) _subscribedContext.OnValidationStateChanged -= HandleValidationStateChanged;
+            _subscribedContext = EditContext;
+            if (EditContext != null) EditContext.OnValidationStateChanged += HandleValidationStateChanged;
+        }
         UpdateErrors();
     }
 
@@ -99,9 +109,9 @@ public class SbFieldError : ComponentBase, IDisposable
 
     public void Dispose()
     {
-        if (EditContext != null)
+        if (_subscribedContext != null)
         {
-            EditContext.OnValidationStateChanged -= HandleValidationStateChanged;
+            _subscribedContext.OnValidationStateChanged -= HandleValidationStateChanged;
         }
     }
 }

@@ -131,10 +131,9 @@ public class SbRadio<TValue> : ComponentBase
 
             // Create a copy and remove helpertext attributes
             var attrs = new System.Collections.Generic.Dictionary<string, object>(AdditionalAttributes);
-            // Only these two spellings are removed, while GetAdditionalAttribute matches any
-            // casing, so a third casing is both shown as helper text and kept on the input.
-            attrs.Remove("helpertext");
-            attrs.Remove("HelperText");
+            // Any casing is removed, as GetAdditionalAttribute matches any casing.
+            foreach (var key in attrs.Keys.Where(k => string.Equals(k, "helpertext", System.StringComparison.OrdinalIgnoreCase)).ToList())
+                attrs.Remove(key);
             return attrs;
         }
     }
@@ -172,9 +171,8 @@ public class SbRadio<TValue> : ComponentBase
 
     private async Task HandleChange(ChangeEventArgs e)
     {
-        // A null Value never selects, so a null option can show as checked but cannot be picked by
-        // the user.
-        if (RadioGroup != null && Value != null)
+        // A null Value selects too, so a "none" option of a nullable type can be picked.
+        if (RadioGroup != null)
         {
             await RadioGroup.SelectValue(Value);
         }

@@ -660,6 +660,16 @@ public partial class SbRichTextEditor
         if (!_activeFormats.TryGetValue(format, out var value) || value == null) {
             return false;
         }
+        // The selection callback delivers JsonElement values; they are unwrapped so that false and
+        // an empty string count as inactive.
+        if (value is JsonElement json) {
+            value = json.ValueKind switch {
+                JsonValueKind.True => true,
+                JsonValueKind.False or JsonValueKind.Null => false,
+                JsonValueKind.String => json.GetString(),
+                _ => value
+            };
+        }
         if (value is bool)
         {
             return (bool)value;

@@ -211,13 +211,13 @@ namespace ValdeRa.VelneNix.Components.Forms
                     return;
             }
 
-            // Here clamping happens before snapping. Example: Min 0, Max 12, Step 5 with End gives
-            // round(2.4)*5=10, not 12.
-            newValue = Math.Max(MinDouble, Math.Min(MaxDouble, newValue));
-
-            // Snap to step
+            // Snap to step. Example: Min 0, Max 12, Step 5 with End gives round(2.4)*5=10, not 12.
             if (Step.HasValue)
                 newValue = Math.Round((newValue - MinDouble) / step) * step + MinDouble;
+
+            // Clamping comes after snapping, as in OnSliderMove, so a value rounded up past Max
+            // (Max 13, Step 5, End gives 15) falls back to Max.
+            newValue = Math.Max(MinDouble, Math.Min(MaxDouble, newValue));
 
             await ValueChanged.InvokeAsync(FromDouble(newValue));
         }
@@ -229,10 +229,10 @@ namespace ValdeRa.VelneNix.Components.Forms
         private static TNumber FromDouble(double value)
         {
             var type = typeof(TNumber);
-            // Integer casts truncate toward zero. Values come already rounded only when Step is
-            // set.
-            if (type == typeof(int)) return (TNumber)(object)(int)value;
-            if (type == typeof(long)) return (TNumber)(object)(long)value;
+            // Integer types take the nearest whole number, since without Step a drag reports
+            // fractional values.
+            if (type == typeof(int)) return (TNumber)(object)(int)Math.Round(value);
+            if (type == typeof(long)) return (TNumber)(object)(long)Math.Round(value);
             if (type == typeof(float)) return (TNumber)(object)(float)value;
             if (type == typeof(double)) return (TNumber)(object)value;
             if (type == typeof(decimal)) return (TNumber)(object)(decimal)value;

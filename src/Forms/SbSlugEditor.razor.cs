@@ -148,15 +148,15 @@ public class SbSlugEditor : ComponentBase
         builder.CloseElement();
     }
 
-    protected override void OnParametersSet()
+    protected override async Task OnParametersSetAsync()
     {
         // Auto-generate if enabled and source text changed
         if (AutoGenerate && SourceText != _previousSourceText && !string.IsNullOrEmpty(SourceText))
         {
             // Recorded before generating, so later parameter sets with the same text don't
-            // regenerate.
+            // regenerate. Awaited, so the check's message renders once it completes.
             _previousSourceText = SourceText;
-            GenerateSlug();
+            await GenerateSlug();
         }
     }
 

@@ -105,8 +105,9 @@ public class SbSwitch : ComponentBase
             }
 
             var attributes = new Dictionary<string, object?>(AdditionalAttributes);
-            attributes.Remove("helpertext");
-            attributes.Remove("HelperText");
+            // Any casing is removed, as GetAdditionalAttribute matches any casing.
+            foreach (var key in attributes.Keys.Where(k => string.Equals(k, "helpertext", StringComparison.OrdinalIgnoreCase)).ToList())
+                attributes.Remove(key);
 
             return attributes;
         }

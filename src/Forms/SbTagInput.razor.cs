@@ -133,12 +133,13 @@ public class SbTagInput : ComponentBase
         builder.CloseElement();
     }
 
-    private void OnInput(ChangeEventArgs e)
+    private async Task OnInput(ChangeEventArgs e)
     {
         var value = e.Value?.ToString() ?? "";
 
-        // Handle delimiters (pasted text might contain them)
-        if (value.Contains(','))
+        // Handle delimiters (pasted text might contain them); a comma splits only when it is one
+        // of the Delimiters.
+        if (Delimiters.Contains(",") && value.Contains(','))
         {
             var parts = value.Split(',');
 
@@ -148,7 +149,7 @@ public class SbTagInput : ComponentBase
 
                 if (!string.IsNullOrEmpty(trimmed))
                 {
-                    AddTag(trimmed);
+                    await AddTag(trimmed);
                 }
             }
 
@@ -165,7 +166,7 @@ public class SbTagInput : ComponentBase
         // Delimiters are compared with the key name, e.g. "Enter" or "Tab".
         if (Delimiters.Contains(e.Key) && !string.IsNullOrWhiteSpace(_inputValue))
         {
-            AddTag(_inputValue.Trim());
+            await AddTag(_inputValue.Trim());
             _inputValue = "";
         }
         else if (e.Key == "Backspace" && string.IsNullOrEmpty(_inputValue) && Tags.Any())
@@ -175,12 +176,12 @@ public class SbTagInput : ComponentBase
         }
     }
 
-    private void OnBlur()
+    private async Task OnBlur()
     {
         // Add tag on blur if there's a value
         if (!string.IsNullOrWhiteSpace(_inputValue))
         {
-            AddTag(_inputValue.Trim());
+            await AddTag(_inputValue.Trim());
             _inputValue = "";
         }
     }
@@ -190,7 +191,7 @@ public class SbTagInput : ComponentBase
     /// case-insensitive match is rejected. The Tags list is changed in place, and that same
     /// instance is passed to TagsChanged.
     /// </summary>
-    private async void AddTag(string tag)
+    private async Task AddTag(string tag)
     {
         if (string.IsNullOrWhiteSpace(tag))
         {

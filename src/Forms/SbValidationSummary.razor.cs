@@ -17,6 +17,7 @@ public class SbValidationSummary : ComponentBase, IDisposable
     /// renders nothing.
     /// </summary>
     [CascadingParameter] private EditContext? EditContext { get; set; }
+    private EditContext? _subscribedContext;
     private IEnumerable<string> _errors = Enumerable.Empty<string>();
 
     /// <summary>
@@ -68,9 +69,22 @@ public class SbValidationSummary : ComponentBase, IDisposable
     {
         if (EditContext != null)
         {
-            // Subscribes once at init; a different cascaded EditContext later is not picked up,
-            // and Dispose unsubscribes from whichever one is current.
+            // Subscribes at init; OnParametersSet moves the subscription to a later cascaded
+            // EditContext, and Dispose leaves the one subscribed to.
             EditContext.OnValidationStateChanged += HandleValidationStateChanged;
+            _subscribedContext = EditContext;
+            UpdateErrors();
+        }
+    }
+
+    protected override void OnParametersSet()
+    {
+        // A form that replaces its EditContext (for a new model) cascades the new one.
+        if (EditContext != _subscribedContext)
+        {
+            if (_subscribedContext != null) _subscribedContext.OnValidationStateChanged -= HandleValidationStateChanged;
+            _subscribedContext = EditContext;
+            if (EditContext != null) EditContext.OnValidationStateChanged += HandleValidationStateChanged;
             UpdateErrors();
         }
     }
@@ -106,9 +120,9 @@ public class SbValidationSummary : ComponentBase, IDisposable
 
     public void Dispose()
     {
-        if (EditContext != null)
+        if (_subscribedContext != null)
         {
-            EditContext.OnValidationStateChanged -= HandleValidationStateChanged;
+            _subscribedContext.OnValidationStateChanged -= HandleValidationStateChanged;
         }
     }
 }
