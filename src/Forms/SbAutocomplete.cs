@@ -233,12 +233,22 @@ public class SbAutocomplete<TItem> : ComponentBase, IDisposable
         // renderer's context. Stop is needed because the timer repeats by default.
         _debounceTimer.Elapsed += async (s, args) =>
         {
-            _debounceTimer?.Stop();
-            await InvokeAsync(async () =>
+            // The sender is stopped, not the field, which a later keystroke may already hold.
+            ((System.Timers.Timer)s!).Stop();
+            try
             {
-                await PerformSearch();
-                StateHasChanged();
-            });
+                await InvokeAsync(async () =>
+                {
+                    await PerformSearch();
+                    StateHasChanged();
+                });
+            }
+            catch (Exception ex)
+            {
+                // A failed search is handed to the renderer, as a failure in an event handler
+                // is, instead of escaping this thread-pool callback.
+                await DispatchExceptionAsync(ex);
+            }
         };
         _debounceTimer.Start();
     }
@@ -271,7 +281,7 @@ public class SbAutocomplete<TItem> : ComponentBase, IDisposable
             // registration per open period.
             if (!_isOpen)
             {
-                _dotNetRef = DotNetObjectReference.Create(this);
+                _dotNetRef ??= DotNetObjectReference.Create(this);
                 await JSRuntime.InvokeVoidAsync("VelneNix.clickAway.register", _anchorRef, _dotNetRef, "OnClickAway");
             }
 
@@ -365,6 +375,8 @@ public class SbAutocomplete<TItem> : ComponentBase, IDisposable
 
     public void Dispose()
     {
+        // A click-away close leaves the listener registered, so it is removed here.
+        if (_dotNetRef != null) _ = JSRuntime.InvokeVoidAsync("VelneNix.clickAway.unregister", _anchorRef);
         _dotNetRef?.Dispose();
         _debounceTimer?.Dispose();
     }

@@ -302,9 +302,9 @@ public class SbColorPicker : ComponentBase, IDisposable
 
         if (_isOpen)
         {
-            _dotNetRef = DotNetObjectReference.Create(this);
+            _dotNetRef ??= DotNetObjectReference.Create(this);
             // The click-away listener must exist before the flip check, and it calls back
-            // OnClickAway through _dotNetRef, which lives until Dispose.
+            // OnClickAway through _dotNetRef, which serves every open and lives until Dispose.
             await JSRuntime.InvokeVoidAsync("VelneNix.clickAway.register", _anchorRef, _dotNetRef, "OnClickAway");
 
             // Check if dropdown should open upward
@@ -429,8 +429,8 @@ public class SbColorPicker : ComponentBase, IDisposable
     [JSInvokable]
     public async Task OnClickAway()
     {
-        // Closing here leaves the JS registration in place; this callback arrives from JS, so the
-        // render is marshalled through InvokeAsync.
+        // Closing here leaves the JS registration in place until the next open or Dispose; this
+        // callback arrives from JS, so the render is marshalled through InvokeAsync.
         if (_isOpen)
         {
             _isOpen = false;
@@ -440,6 +440,8 @@ public class SbColorPicker : ComponentBase, IDisposable
 
     public void Dispose()
     {
+        // The JS registration, which a click-away close leaves in place, goes with the component.
+        if (_dotNetRef != null) _ = JSRuntime.InvokeVoidAsync("VelneNix.clickAway.unregister", _anchorRef);
         _dotNetRef?.Dispose();
     }
 }

@@ -457,9 +457,8 @@ public class SbDatePicker : ComponentBase, IDisposable
 
         if (_isOpen)
         {
-            // A new DotNetObjectReference is created on every open and only the last one is
-            // disposed in Dispose, so references from earlier openings are not released here.
-            _dotNetRef = DotNetObjectReference.Create(this);
+            // One DotNetObjectReference serves every open and is disposed in Dispose.
+            _dotNetRef ??= DotNetObjectReference.Create(this);
             // Registering click-away happens before the display month is reset, so the dropdown is
             // already listening for outside clicks while the calendar grid is rebuilt.
             await JSRuntime.InvokeVoidAsync("VelneNix.clickAway.register",
@@ -592,11 +591,12 @@ public class SbDatePicker : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Dispose releases only the script reference; click-away registration is removed only when the
-    /// picker closes through Toggle or SelectDay.
+    /// Dispose removes the click-away registration, which a click-away close leaves in place, and
+    /// releases the script reference.
     /// </summary>
     public void Dispose()
     {
+        if (_dotNetRef != null) _ = JSRuntime.InvokeVoidAsync("VelneNix.clickAway.unregister", _anchorRef);
         _dotNetRef?.Dispose();
     }
 }

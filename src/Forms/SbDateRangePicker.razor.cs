@@ -696,8 +696,8 @@ public class SbDateRangePicker : ComponentBase, IDisposable
 
         if (_isOpen)
         {
-            // Reference to this component for JS callback
-            _dotNetRef = DotNetObjectReference.Create(this);
+            // Reference to this component for JS callback; one serves every open
+            _dotNetRef ??= DotNetObjectReference.Create(this);
             // OnClickAway is looked up by name from JS, so renaming that method breaks the
             // callback. _anchorRef is used as the key for the later unregister calls.
             await JSRuntime.InvokeVoidAsync("VelneNix.clickAway.register", _anchorRef, _dotNetRef, nameof(OnClickAway));
@@ -861,9 +861,9 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     private void SelectPreset(int daysBack)
     {
         var today = System.DateTime.Today;
-        // The range includes both ends, so daysBack + 1 days are selected. A value of 7 yields 8
-        // days, and 0 yields today alone.
-        var start = today.AddDays(-daysBack);
+        // The range includes both ends and today, so a value of 7 selects 7 days, from today - 6,
+        // and 0 yields today alone.
+        var start = today.AddDays(-Math.Max(daysBack - 1, 0));
         
         _startDate = start;
         _endDate = today;
@@ -954,7 +954,9 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// </summary>
     public void Dispose()
     {
-        // Releases the .NET reference handed to JS when the dropdown was opened.
+        // Removes the click-away registration, which a click-away close leaves in place, and
+        // releases the .NET reference handed to JS when the dropdown was opened.
+        if (_dotNetRef != null) _ = JSRuntime.InvokeVoidAsync("VelneNix.clickAway.unregister", _anchorRef);
         _dotNetRef?.Dispose();
     }
     #endregion

@@ -347,9 +347,9 @@ namespace ValdeRa.VelneNix.Components.Forms
 
             if (_isOpen)
             {
-                // A new reference is created on every open and only the last one is disposed in
-                // Dispose; the JS side receives it so it can call OnClickAway later.
-                _dotNetRef = DotNetObjectReference.Create(this);
+                // One reference serves every open and is disposed in Dispose; the JS side receives
+                // it so it can call OnClickAway later.
+                _dotNetRef ??= DotNetObjectReference.Create(this);
                 await JSRuntime.InvokeVoidAsync("VelneNix.clickAway.register", _anchorRef, _dotNetRef, nameof(OnClickAway));
                 // Asks the page whether 300 pixels of space fit below the anchor; when it returns
                 // true the dropdown gets the flip-up class and opens upward.
@@ -433,6 +433,8 @@ namespace ValdeRa.VelneNix.Components.Forms
 
         public void Dispose()
         {
+            // A click-away close leaves the listener registered, so it is removed here too.
+            if (_dotNetRef != null) _ = JSRuntime.InvokeVoidAsync("VelneNix.clickAway.unregister", _anchorRef);
             _dotNetRef?.Dispose();
         }
     }

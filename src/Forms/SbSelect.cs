@@ -404,7 +404,9 @@ public class SbSelect<TItem, TValue> : ComponentBase, IDisposable
     /// </summary>
     public void Dispose()
     {
-        // The reference exists only if the list was opened at least once.
+        // The reference exists only if the list was opened at least once, and so does a click-away
+        // registration, which a click-away close leaves in place.
+        if (_dotNetRef != null) _ = JSRuntime.InvokeVoidAsync("VelneNix.clickAway.unregister", _anchorRef);
         _dotNetRef?.Dispose();
     }
 }

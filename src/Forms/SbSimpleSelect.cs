@@ -409,8 +409,9 @@ namespace ValdeRa.VelneNix.Components.Forms
 
         public void Dispose()
         {
-            // JS click-away registrations that are still active are not removed here. Only the
-            // .NET reference is released.
+            // A JS click-away registration that is still active is removed, then the .NET
+            // reference is released.
+            if (_dotNetRef != null) _ = JSRuntime.InvokeVoidAsync("VelneNix.clickAway.unregister", _anchorRef);
             _dotNetRef?.Dispose();
         }
     }

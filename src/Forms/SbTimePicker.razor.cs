@@ -397,8 +397,8 @@ public class SbTimePicker : ComponentBase, IDisposable
 
         if (_isOpen)
         {
-            // A new reference is created on every open, replacing the one held in _dotNetRef.
-            _dotNetRef = DotNetObjectReference.Create(this);
+            // One reference serves every open; Dispose releases it.
+            _dotNetRef ??= DotNetObjectReference.Create(this);
             await JSRuntime.InvokeVoidAsync("VelneNix.clickAway.register", _anchorRef, _dotNetRef, "OnClickAway");
             // 300 is passed as the dropdown height the JS check measures against.
             _shouldFlip = await JSRuntime.InvokeAsync<bool>("VelneNix.select.shouldFlipUp", _anchorRef, 300);
@@ -493,6 +493,8 @@ public class SbTimePicker : ComponentBase, IDisposable
 
     public void Dispose()
     {
+        // A click-away registration still in place goes with the component.
+        if (_dotNetRef != null) _ = JSRuntime.InvokeVoidAsync("VelneNix.clickAway.unregister", _anchorRef);
         _dotNetRef?.Dispose();
     }
 }
