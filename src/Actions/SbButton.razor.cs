@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 
 namespace ValdeRa.VelneNix.Components.Actions;
@@ -148,46 +149,46 @@ public partial class SbButton : ComponentBase
 
     #endregion
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // A non-empty Href renders an anchor. Disabling is then expressed through aria-disabled,
         // tabindex -1 and a cancelled click, not the disabled attribute.
         if (!string.IsNullOrEmpty(Href))
         {
-            __builder.OpenElement(0, "a");
-            __builder.AddAttribute(1, "href", Href);
-            __builder.AddAttribute(2, "target", Target);
+            builder.OpenElement(0, "a");
+            builder.AddAttribute(1, "href", Href);
+            builder.AddAttribute(2, "target", Target);
             // Opening in a new tab gets noopener/noreferrer so the new page gets no handle on this
             // window. Null omits the attribute.
-            __builder.AddAttribute(3, "rel", Target == "_blank" ? "noopener noreferrer" : null);
-            __builder.AddAttribute(4, "class", CssClass);
-            __builder.AddAttribute(5, "style", Style);
-            __builder.AddAttribute(6, "aria-disabled", Disabled ? "true" : null);
-            __builder.AddAttribute(7, "tabindex", Disabled ? -1 : 0);
-            __builder.AddAttribute(8, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, HandleClick));
+            builder.AddAttribute(3, "rel", Target == "_blank" ? "noopener noreferrer" : null);
+            builder.AddAttribute(4, "class", CssClass);
+            builder.AddAttribute(5, "style", Style);
+            builder.AddAttribute(6, "aria-disabled", Disabled ? "true" : null);
+            builder.AddAttribute(7, "tabindex", Disabled ? -1 : 0);
+            builder.AddAttribute(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleClick));
             // Only Disabled cancels navigation. Loading alone still follows Href, though
             // HandleClick skips OnClick.
-            __builder.AddEventPreventDefaultAttribute(9, "onclick", Disabled);
+            builder.AddEventPreventDefaultAttribute(9, "onclick", Disabled);
             // Unmatched attributes are applied last, so any with the same name take precedence
             // over the ones set above.
-            __builder.AddMultipleAttributes(10, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(AdditionalAttributes));
-            __builder.AddContent(11, RenderContent);
-            __builder.CloseElement();
+            builder.AddMultipleAttributes(10, AdditionalAttributes);
+            builder.AddContent(11, RenderContent);
+            builder.CloseElement();
         }
         else
         {
-            __builder.OpenElement(12, "button");
-            __builder.AddAttribute(13, "type", Type);
-            __builder.AddAttribute(14, "class", CssClass);
-            __builder.AddAttribute(15, "style", Style);
+            builder.OpenElement(12, "button");
+            builder.AddAttribute(13, "type", Type);
+            builder.AddAttribute(14, "class", CssClass);
+            builder.AddAttribute(15, "style", Style);
             // A false value omits the attribute entirely. Loading also disables the native button.
-            __builder.AddAttribute(16, "disabled", IsDisabled);
+            builder.AddAttribute(16, "disabled", IsDisabled);
             // aria-busy is present only while loading.
-            __builder.AddAttribute(17, "aria-busy", Loading ? "true" : null);
-            __builder.AddAttribute(18, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, HandleClick));
-            __builder.AddMultipleAttributes(19, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(AdditionalAttributes));
-            __builder.AddContent(20, RenderContent);
-            __builder.CloseElement();
+            builder.AddAttribute(17, "aria-busy", Loading ? "true" : null);
+            builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleClick));
+            builder.AddMultipleAttributes(19, AdditionalAttributes);
+            builder.AddContent(20, RenderContent);
+            builder.CloseElement();
         }
     }
 }

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 
 namespace ValdeRa.VelneNix.Components.Actions;
@@ -70,21 +71,21 @@ public partial class SbIconButton : ComponentBase
             await OnClick.InvokeAsync(args);
     }
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "button");
-        __builder.AddAttribute(1, "type", "button");
-        __builder.AddAttribute(2, "class", CssClass);
-        __builder.AddAttribute(3, "title", Title);
-        __builder.AddAttribute(4, "aria-label", AriaLabel ?? Title);
-        __builder.AddAttribute(5, "disabled", Disabled);
-        __builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleClick));
-        __builder.AddMultipleAttributes(7, AdditionalAttributes);
-        __builder.OpenElement(8, "span");
-        __builder.AddAttribute(9, "class", "sb-icon-button__icon");
-        __builder.AddAttribute(10, "aria-hidden", "true");
-        __builder.AddContent(11, Icon);
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.OpenElement(0, "button");
+        builder.AddAttribute(1, "type", "button");
+        builder.AddAttribute(2, "class", CssClass);
+        builder.AddAttribute(3, "title", Title);
+        builder.AddAttribute(4, "aria-label", AriaLabel ?? Title);
+        builder.AddAttribute(5, "disabled", Disabled);
+        builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleClick));
+        builder.AddMultipleAttributes(7, AdditionalAttributes);
+        builder.OpenElement(8, "span");
+        builder.AddAttribute(9, "class", "sb-icon-button__icon");
+        builder.AddAttribute(10, "aria-hidden", "true");
+        builder.AddContent(11, Icon);
+        builder.CloseElement();
+        builder.CloseElement();
     }
 }

@@ -81,13 +81,11 @@ public class SbIcon : ComponentBase
                 classes.Add("sb-icon--mirror");
             // A blank or whitespace-only Class is dropped so it adds no empty entry.
             if (!string.IsNullOrWhiteSpace(Class))
-                classes.Add(Class!);
+                classes.Add(Class);
 
             return string.Join(" ", classes);
         }
     }
-
-    private string? StyleValue => Style;
 
     private string GetIconSvg()
     {
@@ -108,7 +106,7 @@ public class SbIcon : ComponentBase
         {
             builder.OpenElement(0, "span");
             builder.AddAttribute(1, "class", CssClass);
-            builder.AddAttribute(2, "style", StyleValue);
+            builder.AddAttribute(2, "style", Style);
             builder.AddAttribute(3, "aria-hidden", isDecorative ? "true" : null);
             builder.AddAttribute(4, "aria-label", AriaLabel);
             builder.AddAttribute(5, "role", isDecorative ? null : "img");
@@ -124,7 +122,7 @@ public class SbIcon : ComponentBase
         {
             builder.OpenElement(8, "span");
             builder.AddAttribute(9, "class", CssClass);
-            builder.AddAttribute(10, "style", StyleValue);
+            builder.AddAttribute(10, "style", Style);
             builder.AddAttribute(11, "aria-hidden", isDecorative ? "true" : null);
             builder.AddAttribute(12, "aria-label", AriaLabel);
             builder.AddAttribute(13, "role", isDecorative ? null : "img");

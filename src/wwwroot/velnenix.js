@@ -116,8 +116,8 @@
         },
 
         slider: {
-            // Reports the raw value under the pointer, from pointer down until release. The
-            // returned object's apply() removes the listener.
+            // Reports the raw value under the pointer, from pointer down until release. Returns
+            // the function that removes the listener.
             initDrag(track, dotNetRef, min, max, rtl) {
                 const report = event => {
                     const rect = track.getBoundingClientRect();
@@ -133,7 +133,7 @@
                     trackPointer(report, () => { });
                 };
                 track.addEventListener("pointerdown", onDown);
-                return { apply: () => track.removeEventListener("pointerdown", onDown) };
+                return () => track.removeEventListener("pointerdown", onDown);
             }
         },
 
