@@ -16,7 +16,7 @@ namespace ValdeRa.VelneNix.Components.Builder;
 /// <SbAddButton Options="sectionOptions" OnOptionSelected="AddSection" />
 /// ```
 /// </example>
-public class SbAddButton : ComponentBase, System.IDisposable
+public class SbAddButton : ComponentBase, IDisposable
 {
     /// <summary>
     /// Button label.
@@ -247,7 +247,7 @@ public class SbAddOption
     /// <summary>
     /// Each option gets a new GUID string unless the caller sets Id.
     /// </summary>
-    public string Id { get; set; } = System.Guid.NewGuid().ToString();
+    public string Id { get; set; } = Guid.NewGuid().ToString();
     public string Label { get; set; } = string.Empty;
     public string? Icon { get; set; }
     public string? IconText { get; set; }

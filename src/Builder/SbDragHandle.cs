@@ -13,8 +13,8 @@ public class SbDragHandle : ComponentBase
     [Parameter] public object? Data { get; set; }
     [Parameter] public bool Disabled { get; set; }
     [Parameter] public string AriaLabel { get; set; } = "Drag to reorder";
-    [Parameter] public EventCallback<Microsoft.AspNetCore.Components.Web.DragEventArgs> OnDragStarted { get; set; }
-    [Parameter] public EventCallback<Microsoft.AspNetCore.Components.Web.DragEventArgs> OnDragEnded { get; set; }
+    [Parameter] public EventCallback<DragEventArgs> OnDragStarted { get; set; }
+    [Parameter] public EventCallback<DragEventArgs> OnDragEnded { get; set; }
     [Parameter] public EventCallback OnMoveUp { get; set; }
     [Parameter] public EventCallback OnMoveDown { get; set; }
     [Parameter] public string? Class { get; set; }
@@ -48,12 +48,12 @@ public class SbDragHandle : ComponentBase
         builder.CloseElement();
     }
     
-    private async Task OnDragStart(Microsoft.AspNetCore.Components.Web.DragEventArgs e)
+    private async Task OnDragStart(DragEventArgs e)
     {
         await OnDragStarted.InvokeAsync(e);
     }
     
-    private async Task OnDragEnd(Microsoft.AspNetCore.Components.Web.DragEventArgs e)
+    private async Task OnDragEnd(DragEventArgs e)
     {
         await OnDragEnded.InvokeAsync(e);
     }
@@ -62,7 +62,7 @@ public class SbDragHandle : ComponentBase
     /// Keyboard alternative to dragging: only ArrowUp and ArrowDown act, and every other key is
     /// ignored.
     /// </summary>
-    private async Task OnKeyDown(Microsoft.AspNetCore.Components.Web.KeyboardEventArgs e)
+    private async Task OnKeyDown(KeyboardEventArgs e)
     {
         // Drag events still forward while disabled, but the keyboard moves never fire.
         if (Disabled) return;

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 
@@ -81,73 +82,73 @@ public partial class SbResizable : ComponentBase, IDisposable
     /// of its adjacent edges are enabled. Each branch keeps fixed sequence numbers so the diff can
     /// match elements across renders.
     /// </summary>
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
+        builder.OpenElement(0, "div");
         // The resizing modifier appears only between StartResize and StopResize. A null Class
         // leaves just a trailing space.
-        __builder.AddAttribute(1, "class", "sb-resizable " + (_isResizing ? "sb-resizable--resizing" : "") + " " + Class);
-        __builder.AddAttribute(2, "style", GetStyle());
-        __builder.AddElementReferenceCapture(3, (__value) => { _containerRef = __value; });
-        __builder.AddContent(4, ChildContent);
+        builder.AddAttribute(1, "class", "sb-resizable " + (_isResizing ? "sb-resizable--resizing" : "") + " " + Class);
+        builder.AddAttribute(2, "style", GetStyle());
+        builder.AddElementReferenceCapture(3, reference => _containerRef = reference);
+        builder.AddContent(4, ChildContent);
         if (EnableTop)
         {
-            __builder.OpenElement(5, "div");
-            __builder.AddAttribute(6, "class", "sb-resizable__handle sb-resizable__handle--top");
-            __builder.AddAttribute(7, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.Top)));
-            __builder.CloseElement();
+            builder.OpenElement(5, "div");
+            builder.AddAttribute(6, "class", "sb-resizable__handle sb-resizable__handle--top");
+            builder.AddAttribute(7, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, e => StartResize(e, SbResizeDirection.Top)));
+            builder.CloseElement();
         }
         if (EnableRight)
         {
-            __builder.OpenElement(8, "div");
-            __builder.AddAttribute(9, "class", "sb-resizable__handle sb-resizable__handle--right");
-            __builder.AddAttribute(10, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.Right)));
-            __builder.CloseElement();
+            builder.OpenElement(8, "div");
+            builder.AddAttribute(9, "class", "sb-resizable__handle sb-resizable__handle--right");
+            builder.AddAttribute(10, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, e => StartResize(e, SbResizeDirection.Right)));
+            builder.CloseElement();
         }
         if (EnableBottom)
         {
-            __builder.OpenElement(11, "div");
-            __builder.AddAttribute(12, "class", "sb-resizable__handle sb-resizable__handle--bottom");
-            __builder.AddAttribute(13, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.Bottom)));
-            __builder.CloseElement();
+            builder.OpenElement(11, "div");
+            builder.AddAttribute(12, "class", "sb-resizable__handle sb-resizable__handle--bottom");
+            builder.AddAttribute(13, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, e => StartResize(e, SbResizeDirection.Bottom)));
+            builder.CloseElement();
         }
         if (EnableLeft)
         {
-            __builder.OpenElement(14, "div");
-            __builder.AddAttribute(15, "class", "sb-resizable__handle sb-resizable__handle--left");
-            __builder.AddAttribute(16, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.Left)));
-            __builder.CloseElement();
+            builder.OpenElement(14, "div");
+            builder.AddAttribute(15, "class", "sb-resizable__handle sb-resizable__handle--left");
+            builder.AddAttribute(16, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, e => StartResize(e, SbResizeDirection.Left)));
+            builder.CloseElement();
         }
         // Both edges must be enabled: the top-right corner resizes in both directions.
         if (EnableTop && EnableRight)
         {
-            __builder.OpenElement(17, "div");
-            __builder.AddAttribute(18, "class", "sb-resizable__handle sb-resizable__handle--top-right");
-            __builder.AddAttribute(19, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.TopRight)));
-            __builder.CloseElement();
+            builder.OpenElement(17, "div");
+            builder.AddAttribute(18, "class", "sb-resizable__handle sb-resizable__handle--top-right");
+            builder.AddAttribute(19, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, e => StartResize(e, SbResizeDirection.TopRight)));
+            builder.CloseElement();
         }
         if (EnableBottom && EnableRight)
         {
-            __builder.OpenElement(20, "div");
-            __builder.AddAttribute(21, "class", "sb-resizable__handle sb-resizable__handle--bottom-right");
-            __builder.AddAttribute(22, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.BottomRight)));
-            __builder.CloseElement();
+            builder.OpenElement(20, "div");
+            builder.AddAttribute(21, "class", "sb-resizable__handle sb-resizable__handle--bottom-right");
+            builder.AddAttribute(22, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, e => StartResize(e, SbResizeDirection.BottomRight)));
+            builder.CloseElement();
         }
         if (EnableBottom && EnableLeft)
         {
-            __builder.OpenElement(23, "div");
-            __builder.AddAttribute(24, "class", "sb-resizable__handle sb-resizable__handle--bottom-left");
-            __builder.AddAttribute(25, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.BottomLeft)));
-            __builder.CloseElement();
+            builder.OpenElement(23, "div");
+            builder.AddAttribute(24, "class", "sb-resizable__handle sb-resizable__handle--bottom-left");
+            builder.AddAttribute(25, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, e => StartResize(e, SbResizeDirection.BottomLeft)));
+            builder.CloseElement();
         }
         if (EnableTop && EnableLeft)
         {
-            __builder.OpenElement(26, "div");
-            __builder.AddAttribute(27, "class", "sb-resizable__handle sb-resizable__handle--top-left");
-            __builder.AddAttribute(28, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) => StartResize(e, SbResizeDirection.TopLeft)));
-            __builder.CloseElement();
+            builder.OpenElement(26, "div");
+            builder.AddAttribute(27, "class", "sb-resizable__handle sb-resizable__handle--top-left");
+            builder.AddAttribute(28, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, e => StartResize(e, SbResizeDirection.TopLeft)));
+            builder.CloseElement();
         }
-        __builder.CloseElement();
+        builder.CloseElement();
     }
     /// <summary>
     /// A zero or negative size emits no declaration, leaving that dimension to CSS or the content.

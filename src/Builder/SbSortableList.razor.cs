@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 
 namespace ValdeRa.VelneNix.Components.Builder;
@@ -45,65 +46,65 @@ public partial class SbSortableList<TItem> : ComponentBase
 
     #endregion
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", string.Concat("sb-sortable-list ", Orientation == SbSortableOrientation.Horizontal ? "sb-sortable-list--horizontal" : "", " ", Class));
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", string.Concat("sb-sortable-list ", Orientation == SbSortableOrientation.Horizontal ? "sb-sortable-list--horizontal" : "", " ", Class));
         // The index is copied per item so each handler lambda keeps its own position.
         foreach (var (item, index) in Items.Select((item, i) => (item, i)))
         {
             bool isDropTarget = _dropIndex == index;
-            __builder.OpenElement(2, "div");
-            __builder.AddAttribute(3, "class", string.Concat("sb-sortable-list__item ", _dragIndex == index ? "sb-sortable-list__item--dragging" : "", " ", isDropTarget ? "sb-sortable-list__item--drop-target" : ""));
+            builder.OpenElement(2, "div");
+            builder.AddAttribute(3, "class", string.Concat("sb-sortable-list__item ", _dragIndex == index ? "sb-sortable-list__item--dragging" : "", " ", isDropTarget ? "sb-sortable-list__item--drop-target" : ""));
             // A disabled list renders items as not draggable, and OnDragStart ignores them too.
-            __builder.AddAttribute(4, "draggable", Disabled ? "false" : "true");
-            __builder.AddAttribute(5, "ondragstart", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DragEventArgs>(this, () => OnDragStart(index)));
-            __builder.AddAttribute(6, "ondragenter", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DragEventArgs>(this, () => OnDragEnter(index)));
+            builder.AddAttribute(4, "draggable", Disabled ? "false" : "true");
+            builder.AddAttribute(5, "ondragstart", EventCallback.Factory.Create<DragEventArgs>(this, () => OnDragStart(index)));
+            builder.AddAttribute(6, "ondragenter", EventCallback.Factory.Create<DragEventArgs>(this, () => OnDragEnter(index)));
             // The browser allows a drop only when dragover is cancelled, so this is required for
             // ondrop to fire.
-            __builder.AddEventPreventDefaultAttribute(7, "ondragover", true);
-            __builder.AddAttribute(8, "ondrop", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DragEventArgs>(this, OnDrop));
-            __builder.AddAttribute(9, "ondragend", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DragEventArgs>(this, OnDragEnd));
+            builder.AddEventPreventDefaultAttribute(7, "ondragover", true);
+            builder.AddAttribute(8, "ondrop", EventCallback.Factory.Create<DragEventArgs>(this, OnDrop));
+            builder.AddAttribute(9, "ondragend", EventCallback.Factory.Create<DragEventArgs>(this, OnDragEnd));
             if (ShowHandles)
             {
-                __builder.OpenElement(10, "div");
-                __builder.AddAttribute(11, "class", "sb-sortable-list__handle");
-                __builder.OpenComponent<SbDragHandle>(12);
-                __builder.AddComponentParameter(13, "Disabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Disabled));
-                __builder.AddComponentParameter(13, "OnMoveUp", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, () => MoveItem(index, index - 1)));
-                __builder.AddComponentParameter(13, "OnMoveDown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, () => MoveItem(index, index + 1)));
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.OpenElement(10, "div");
+                builder.AddAttribute(11, "class", "sb-sortable-list__handle");
+                builder.OpenComponent<SbDragHandle>(12);
+                builder.AddComponentParameter(13, "Disabled", Disabled);
+                builder.AddComponentParameter(13, "OnMoveUp", EventCallback.Factory.Create(this, () => MoveItem(index, index - 1)));
+                builder.AddComponentParameter(13, "OnMoveDown", EventCallback.Factory.Create(this, () => MoveItem(index, index + 1)));
+                builder.CloseComponent();
+                builder.CloseElement();
             }
-            __builder.OpenElement(14, "div");
-            __builder.AddAttribute(15, "class", "sb-sortable-list__content");
+            builder.OpenElement(14, "div");
+            builder.AddAttribute(15, "class", "sb-sortable-list__content");
             // Without an ItemTemplate the item's own text is shown.
             if (ItemTemplate != null)
-                __builder.AddContent(16, ItemTemplate.Invoke(item));
+                builder.AddContent(16, ItemTemplate.Invoke(item));
             else
-                __builder.AddContent(16, item?.ToString());
-            __builder.CloseElement();
+                builder.AddContent(16, item?.ToString());
+            builder.CloseElement();
             if (Removable)
             {
-                __builder.OpenElement(17, "button");
-                __builder.AddAttribute(18, "type", "button");
-                __builder.AddAttribute(19, "class", "sb-sortable-list__remove");
-                __builder.AddAttribute(20, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => RemoveItem(index)));
-                __builder.AddAttribute(21, "aria-label", "Remove");
-                __builder.AddMarkupContent(22, "\n                    ×\n                ");
-                __builder.CloseElement();
+                builder.OpenElement(17, "button");
+                builder.AddAttribute(18, "type", "button");
+                builder.AddAttribute(19, "class", "sb-sortable-list__remove");
+                builder.AddAttribute(20, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => RemoveItem(index)));
+                builder.AddAttribute(21, "aria-label", "Remove");
+                builder.AddMarkupContent(22, "\n                    ×\n                ");
+                builder.CloseElement();
             }
-            __builder.CloseElement();
+            builder.CloseElement();
         }
         // The empty template shows only when there are no items and a template is supplied.
         if (!Items.Any() && EmptyTemplate != null)
         {
-            __builder.OpenElement(23, "div");
-            __builder.AddAttribute(24, "class", "sb-sortable-list__empty");
-            __builder.AddContent(25, EmptyTemplate);
-            __builder.CloseElement();
+            builder.OpenElement(23, "div");
+            builder.AddAttribute(24, "class", "sb-sortable-list__empty");
+            builder.AddContent(25, EmptyTemplate);
+            builder.CloseElement();
         }
-        __builder.CloseElement();
+        builder.CloseElement();
     }
     private void OnDragStart(int index)
     {

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 
@@ -46,29 +47,29 @@ public partial class SbSplitPane : ComponentBase, IDisposable
 
     #endregion
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "sb-split-pane sb-split-pane--" + Orientation.ToString().ToLower() + " " + Class);
-        __builder.AddElementReferenceCapture(2, (__value) => { _containerRef = __value; });
-        __builder.OpenElement(3, "div");
-        __builder.AddAttribute(4, "class", "sb-split-pane__panel sb-split-pane__panel--first");
-        __builder.AddAttribute(5, "style", GetPanelStyle(isFirst: true));
-        __builder.AddContent(6, FirstPane);
-        __builder.CloseElement();
-        __builder.AddMarkupContent(7, "\n    \n    ");
-        __builder.OpenElement(8, "div");
-        __builder.AddAttribute(9, "class", "sb-split-pane__divider " + (_isDragging ? "sb-split-pane__divider--dragging" : ""));
-        __builder.AddAttribute(10, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Func<Microsoft.AspNetCore.Components.Web.MouseEventArgs, System.Threading.Tasks.Task>(StartDrag)));
-        __builder.AddMarkupContent(11, "<div class=\"sb-split-pane__divider-handle\"></div>");
-        __builder.CloseElement();
-        __builder.AddMarkupContent(12, "\n    \n    ");
-        __builder.OpenElement(13, "div");
-        __builder.AddAttribute(14, "class", "sb-split-pane__panel sb-split-pane__panel--second");
-        __builder.AddAttribute(15, "style", GetPanelStyle(isFirst: false));
-        __builder.AddContent(16, SecondPane);
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "sb-split-pane sb-split-pane--" + Orientation.ToString().ToLower() + " " + Class);
+        builder.AddElementReferenceCapture(2, reference => _containerRef = reference);
+        builder.OpenElement(3, "div");
+        builder.AddAttribute(4, "class", "sb-split-pane__panel sb-split-pane__panel--first");
+        builder.AddAttribute(5, "style", GetPanelStyle(isFirst: true));
+        builder.AddContent(6, FirstPane);
+        builder.CloseElement();
+        builder.AddMarkupContent(7, "\n    \n    ");
+        builder.OpenElement(8, "div");
+        builder.AddAttribute(9, "class", "sb-split-pane__divider " + (_isDragging ? "sb-split-pane__divider--dragging" : ""));
+        builder.AddAttribute(10, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, StartDrag));
+        builder.AddMarkupContent(11, "<div class=\"sb-split-pane__divider-handle\"></div>");
+        builder.CloseElement();
+        builder.AddMarkupContent(12, "\n    \n    ");
+        builder.OpenElement(13, "div");
+        builder.AddAttribute(14, "class", "sb-split-pane__panel sb-split-pane__panel--second");
+        builder.AddAttribute(15, "style", GetPanelStyle(isFirst: false));
+        builder.AddContent(16, SecondPane);
+        builder.CloseElement();
+        builder.CloseElement();
     }
     protected override void OnInitialized()
     {

@@ -72,7 +72,7 @@ public class SbTreeViewNode<TItem> : ComponentBase
 		builder.AddAttribute(1, "class", "sb-treeview-node " + (hasChildren && isExpanded ? "sb-treeview-node--expanded" : ""));
 		builder.AddAttribute(2, "role", "treeitem");
 		// Level counts from zero while aria-level counts from one, so a root node reports 1.
-		builder.AddAttribute(3, "aria-level", (object)(Level + 1));
+		builder.AddAttribute(3, "aria-level", Level + 1);
 		// A null value omits the attribute, so leaf nodes carry no aria-expanded at all.
 		builder.AddAttribute(4, "aria-expanded", hasChildren ? (isExpanded ? "true" : "false") : null);
 
