@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
@@ -97,8 +98,8 @@ public class SbProgress : ComponentBase
         builder.AddAttribute(38, "r", "20");
         builder.AddAttribute(39, "fill", "none");
         builder.AddAttribute(40, "stroke-width", StrokeWidth);
-        builder.AddAttribute(41, "stroke-dasharray", Circumference.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        builder.AddAttribute(42, "stroke-dashoffset", DashOffset.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        builder.AddAttribute(41, "stroke-dasharray", Circumference.ToString(CultureInfo.InvariantCulture));
+        builder.AddAttribute(42, "stroke-dashoffset", DashOffset.ToString(CultureInfo.InvariantCulture));
         // Rotates the ring so the stroke starts at the top instead of at the three o'clock
         // position.
         builder.AddAttribute(43, "transform", "rotate(-90 24 24)");

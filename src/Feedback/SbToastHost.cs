@@ -48,32 +48,32 @@ public class SbToastHost : ComponentBase, IDisposable
     [Parameter]
     public string? Class { get; set; }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
+        builder.OpenElement(0, "div");
         // Class is appended as is; when it is null the attribute ends with a trailing space, which
         // browsers ignore.
-        __builder.AddAttribute(1, "class", $"sb-toast-host sb-toast-host--{GetPositionClass()} {Class}");
+        builder.AddAttribute(1, "class", $"sb-toast-host sb-toast-host--{GetPositionClass()} {Class}");
 
         foreach (var toast in _toasts)
         {
-            __builder.OpenElement(2, "div");
+            builder.OpenElement(2, "div");
             // The leaving modifier is set for the animation window in RemoveToast before the item
             // is dropped from the list.
-            __builder.AddAttribute(3, "class", $"sb-toast-host__item {(toast.IsLeaving ? "sb-toast-host__item--leaving" : "sb-toast-host__item--entering")}");
-            __builder.OpenComponent<SbToast>(4);
-            __builder.AddComponentParameter(5, "Title", toast.Title);
-            __builder.AddComponentParameter(6, "Message", toast.Message);
-            __builder.AddComponentParameter(7, "Severity", toast.Severity);
-            __builder.AddComponentParameter(8, "ShowCloseButton", true);
+            builder.AddAttribute(3, "class", $"sb-toast-host__item {(toast.IsLeaving ? "sb-toast-host__item--leaving" : "sb-toast-host__item--entering")}");
+            builder.OpenComponent<SbToast>(4);
+            builder.AddComponentParameter(5, "Title", toast.Title);
+            builder.AddComponentParameter(6, "Message", toast.Message);
+            builder.AddComponentParameter(7, "Severity", toast.Severity);
+            builder.AddComponentParameter(8, "ShowCloseButton", true);
             // The lambda captures this toast's id rather than its index, so closing still targets
             // the right toast after earlier ones are removed.
-            __builder.AddComponentParameter(9, "OnClose", EventCallback.Factory.Create(this, () => RemoveToast(toast.Id)));
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.AddComponentParameter(9, "OnClose", EventCallback.Factory.Create(this, () => RemoveToast(toast.Id)));
+            builder.CloseComponent();
+            builder.CloseElement();
         }
 
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 
     private string GetPositionClass()

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using ValdeRa.VelneNix.Components.Actions;
@@ -100,7 +101,7 @@ public class SbConfirmDialog : ComponentBase
     private TaskCompletionSource<bool>? _tcs;
 
     /// <inheritdoc/>
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         if (_isOpen)
         {
@@ -184,11 +185,11 @@ public class SbConfirmDialog : ComponentBase
                 builder.OpenComponent<SbButton>(31);
                 builder.AddComponentParameter(32, "Variant", SbButtonVariant.Ghost);
                 builder.AddComponentParameter(33, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
-                builder.AddAttribute(34, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((builder2) =>
+                builder.AddAttribute(34, "ChildContent", (RenderFragment)(childBuilder =>
                 {
                     // A CancelText of null falls back to the localized "Cancel". An empty string
                     // is shown as-is.
-                    builder2.AddContent(35, this.CancelText ?? this.L["Cancel"]);
+                    childBuilder.AddContent(35, this.CancelText ?? this.L["Cancel"]);
                 }));
                 builder.CloseComponent();
             }
@@ -197,11 +198,11 @@ public class SbConfirmDialog : ComponentBase
             builder.AddComponentParameter(37, "Variant", SbButtonVariant.Solid);
             builder.AddComponentParameter(38, "Color", this.GetConfirmButtonColor());
             builder.AddComponentParameter(39, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Confirm));
-            builder.AddAttribute(40, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((builder2) =>
+            builder.AddAttribute(40, "ChildContent", (RenderFragment)(childBuilder =>
             {
                 // A ConfirmText of null falls back to the localized "Confirm". An empty string is
                 // shown as-is.
-                builder2.AddContent(41, this.ConfirmText ?? this.L["Confirm"]);
+                childBuilder.AddContent(41, this.ConfirmText ?? this.L["Confirm"]);
             }));
             builder.CloseComponent();
             builder.CloseElement(); // .sb-confirm-dialog__actions

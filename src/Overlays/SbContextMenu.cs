@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 
@@ -56,7 +57,7 @@ public class SbContextMenu : ComponentBase, IDisposable
     private double _y;
 
     /// <inheritdoc/>
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "sb-context-menu-trigger");
@@ -65,7 +66,7 @@ public class SbContextMenu : ComponentBase, IDisposable
         builder.AddAttribute(2, "oncontextmenu", EventCallback.Factory.Create<MouseEventArgs>(this, OnContextMenu));
         // Prevents the browser's own context menu on every right-click, even when Disabled is set.
         builder.AddEventPreventDefaultAttribute(3, "oncontextmenu", true);
-        builder.AddElementReferenceCapture(4, __value => _triggerRef = __value);
+        builder.AddElementReferenceCapture(4, reference => _triggerRef = reference);
         builder.AddContent(5, this.ChildContent);
         builder.CloseElement();
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
@@ -167,7 +168,7 @@ public class SbDialog : ComponentBase, IAsyncDisposable
     private bool ShowHeader => Header != null || Title != null || ShowCloseButton;
 
     /// <inheritdoc/>
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "dialog");
         builder.AddAttribute(1, "class", CssClass);

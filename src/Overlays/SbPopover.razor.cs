@@ -212,11 +212,10 @@ public class SbPopover : ComponentBase, IDisposable
             // down, and _flipUp is cleared otherwise.
             if (FlipBehavior && IsBottomPlacement(Placement))
             {
-                var shouldFlip = await JSRuntime.InvokeAsync<bool>(
+                _flipUp = await JSRuntime.InvokeAsync<bool>(
                     "VelneNix.select.shouldFlipUp",
                     _anchorRef,
                     FlipPreferredHeight);
-                _flipUp = shouldFlip;
             }
             else
             {
