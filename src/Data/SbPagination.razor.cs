@@ -2,101 +2,104 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using ValdeRa.VelneNix.Components.Actions;
+using ValdeRa.VelneNix.Components.Common;
+using ValdeRa.VelneNix.Components.Forms;
 using ValdeRa.VelneNix.Localization;
 
 namespace ValdeRa.VelneNix.Components.Data
 {
     /// <summary>
-    /// Sayfalama bileşeni.
+    /// Pagination component.
     /// </summary>
     public class SbPagination : ComponentBase, IAsyncDisposable
     {
         private DotNetObjectReference<SbPagination>? _dotNetRef;
 
         /// <summary>
-        /// Bileşenin sayfalama kullanıcı arayüzünü oluşturur.
+        /// Builds the component's pagination user interface.
         /// </summary>
-        /// <param name="__builder">Razor derleyicisi tarafından sağlanan iç RenderTree oluşturucusu.</param>
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        /// <param name="builder">The render tree builder.</param>
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "nav");
-            __builder.AddAttribute(1, "class", "sb-pagination " + Class);
-            __builder.AddAttribute(2, "aria-label", "Pagination");
-            __builder.OpenElement(3, "div");
-            __builder.AddAttribute(4, "class", "sb-pagination__container");
+            builder.OpenElement(0, "nav");
+            builder.AddAttribute(1, "class", "sb-pagination " + Class);
+            builder.AddAttribute(2, "aria-label", "Pagination");
+            builder.OpenElement(3, "div");
+            builder.AddAttribute(4, "class", "sb-pagination__container");
             if (ShowPageSizeSelector)
             {
-                __builder.OpenElement(5, "div");
-                __builder.AddAttribute(6, "class", "sb-pagination__page-size");
-                __builder.OpenElement(7, "span");
-                __builder.AddAttribute(8, "class", "sb-pagination__label");
+                builder.OpenElement(5, "div");
+                builder.AddAttribute(6, "class", "sb-pagination__page-size");
+                builder.OpenElement(7, "span");
+                builder.AddAttribute(8, "class", "sb-pagination__label");
                 // The parameter overrides the localized label; the button labels and texts below
                 // follow the same pattern.
-                __builder.AddContent(9, PageSizeLabel ?? (string)L["ItemsPerPage"]);
-                __builder.CloseElement();
-                __builder.AddMarkupContent(10, "\n                ");
-                __builder.OpenComponent<global::ValdeRa.VelneNix.Components.Forms.SbSelect<int, int>>(11);
-                __builder.AddComponentParameter(12, "Items", (object)(global::System.Collections.Generic.IEnumerable<int>)PageSizeOptions);
-                __builder.AddComponentParameter(13, "Value", (object)(int)PageSize);
-                __builder.AddComponentParameter(14, "ValueChanged", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int>(this, (global::System.Func<int, global::System.Threading.Tasks.Task>)OnPageSizeChangedInternal));
-                __builder.AddComponentParameter(15, "TextField", (object)new global::System.Func<int, string>(item => item.ToString()));
-                __builder.AddComponentParameter(16, "ValueField", (object)new global::System.Func<int, int>(item => item));
-                __builder.AddComponentParameter(17, "Class", (object)"sb-pagination__select");
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.AddContent(9, PageSizeLabel ?? L["ItemsPerPage"]);
+                builder.CloseElement();
+                builder.AddMarkupContent(10, "\n                ");
+                builder.OpenComponent<SbSelect<int, int>>(11);
+                builder.AddComponentParameter(12, "Items", PageSizeOptions);
+                builder.AddComponentParameter(13, "Value", PageSize);
+                builder.AddComponentParameter(14, "ValueChanged", EventCallback.Factory.Create<int>(this, OnPageSizeChangedInternal));
+                builder.AddComponentParameter(15, "TextField", new Func<int, string>(item => item.ToString()));
+                builder.AddComponentParameter(16, "ValueField", new Func<int, int>(item => item));
+                builder.AddComponentParameter(17, "Class", "sb-pagination__select");
+                builder.CloseComponent();
+                builder.CloseElement();
             }
 
-            __builder.OpenElement(18, "div");
-            __builder.AddAttribute(19, "class", "sb-pagination__info");
-            __builder.AddContent(20, GetPageInfo());
-            __builder.CloseElement();
-            __builder.AddMarkupContent(21, "\n        \n        ");
-            __builder.OpenElement(22, "div");
-            __builder.AddAttribute(23, "class", "sb-pagination__controls");
-            __builder.OpenComponent<global::ValdeRa.VelneNix.Components.Actions.SbIconButton>(24);
-            __builder.AddComponentParameter(25, "Color", (object)(SbColor)SbColor.Default);
-            __builder.AddComponentParameter(26, "Variant", (object)(global::ValdeRa.VelneNix.Components.Actions.SbButtonVariant)SbButtonVariant.Ghost);
-            __builder.AddComponentParameter(27, "Size", (object)(SbSize)SbSize.Sm);
+            builder.OpenElement(18, "div");
+            builder.AddAttribute(19, "class", "sb-pagination__info");
+            builder.AddContent(20, GetPageInfo());
+            builder.CloseElement();
+            builder.AddMarkupContent(21, "\n        \n        ");
+            builder.OpenElement(22, "div");
+            builder.AddAttribute(23, "class", "sb-pagination__controls");
+            builder.OpenComponent<SbIconButton>(24);
+            builder.AddComponentParameter(25, "Color", SbColor.Default);
+            builder.AddComponentParameter(26, "Variant", SbButtonVariant.Ghost);
+            builder.AddComponentParameter(27, "Size", SbSize.Sm);
             // First and previous are both disabled at index 0 or below.
-            __builder.AddComponentParameter(28, "Disabled", (object)(bool)IsFirstPage);
-            __builder.AddComponentParameter(29, "OnClick", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (global::System.Func<global::System.Threading.Tasks.Task>)GoToFirstPage));
-            __builder.AddComponentParameter(30, "AriaLabel", (object)(FirstPageLabel ?? (string)L["FirstPage"]));
-            __builder.AddComponentParameter(31, "Title", (object)(FirstPageLabel ?? (string)L["FirstPage"]));
-            __builder.AddComponentParameter(32, "Class", (object)"sb-pagination__button");
-            __builder.AddAttribute(33, "Icon", (global::Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
+            builder.AddComponentParameter(28, "Disabled", IsFirstPage);
+            builder.AddComponentParameter(29, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, GoToFirstPage));
+            builder.AddComponentParameter(30, "AriaLabel", FirstPageLabel ?? L["FirstPage"]);
+            builder.AddComponentParameter(31, "Title", FirstPageLabel ?? L["FirstPage"]);
+            builder.AddComponentParameter(32, "Class", "sb-pagination__button");
+            builder.AddAttribute(33, "Icon", (RenderFragment)(childBuilder =>
             {
-                __builder2.OpenComponent<global::ValdeRa.VelneNix.Components.Common.SbIcon>(34);
-                __builder2.AddComponentParameter(35, "Name", (object)"chevrons-left");
-                __builder2.AddComponentParameter(36, "Mirror", (object)(bool)true);
-                __builder2.CloseComponent();
+                childBuilder.OpenComponent<SbIcon>(34);
+                childBuilder.AddComponentParameter(35, "Name", "chevrons-left");
+                childBuilder.AddComponentParameter(36, "Mirror", true);
+                childBuilder.CloseComponent();
             }));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(37, "\n            \n            ");
-            __builder.OpenComponent<global::ValdeRa.VelneNix.Components.Actions.SbIconButton>(38);
-            __builder.AddComponentParameter(39, "Color", (object)(SbColor)SbColor.Default);
-            __builder.AddComponentParameter(40, "Variant", (object)(global::ValdeRa.VelneNix.Components.Actions.SbButtonVariant)SbButtonVariant.Ghost);
-            __builder.AddComponentParameter(41, "Size", (object)(SbSize)SbSize.Sm);
-            __builder.AddComponentParameter(42, "Disabled", (object)(bool)IsFirstPage);
-            __builder.AddComponentParameter(43, "OnClick", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (global::System.Func<global::System.Threading.Tasks.Task>)GoToPreviousPage));
-            __builder.AddComponentParameter(44, "AriaLabel", (object)(PreviousPageLabel ?? (string)L["PreviousPage"]));
-            __builder.AddComponentParameter(45, "Title", (object)(PreviousPageLabel ?? (string)L["PreviousPage"]));
-            __builder.AddComponentParameter(46, "Class", (object)"sb-pagination__button");
-            __builder.AddAttribute(47, "Icon", (global::Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
+            builder.CloseComponent();
+            builder.AddMarkupContent(37, "\n            \n            ");
+            builder.OpenComponent<SbIconButton>(38);
+            builder.AddComponentParameter(39, "Color", SbColor.Default);
+            builder.AddComponentParameter(40, "Variant", SbButtonVariant.Ghost);
+            builder.AddComponentParameter(41, "Size", SbSize.Sm);
+            builder.AddComponentParameter(42, "Disabled", IsFirstPage);
+            builder.AddComponentParameter(43, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, GoToPreviousPage));
+            builder.AddComponentParameter(44, "AriaLabel", PreviousPageLabel ?? L["PreviousPage"]);
+            builder.AddComponentParameter(45, "Title", PreviousPageLabel ?? L["PreviousPage"]);
+            builder.AddComponentParameter(46, "Class", "sb-pagination__button");
+            builder.AddAttribute(47, "Icon", (RenderFragment)(childBuilder =>
             {
-                __builder2.OpenComponent<global::ValdeRa.VelneNix.Components.Common.SbIcon>(48);
-                __builder2.AddComponentParameter(49, "Name", (object)"chevron-left");
-                __builder2.AddComponentParameter(50, "Mirror", (object)(bool)true);
-                __builder2.CloseComponent();
+                childBuilder.OpenComponent<SbIcon>(48);
+                childBuilder.AddComponentParameter(49, "Name", "chevron-left");
+                childBuilder.AddComponentParameter(50, "Mirror", true);
+                childBuilder.CloseComponent();
             }));
-            __builder.CloseComponent();
+            builder.CloseComponent();
             if (ShowPageNumbers)
             {
-                __builder.OpenElement(51, "div");
-                __builder.AddAttribute(52, "class", "sb-pagination__pages");
+                builder.OpenElement(51, "div");
+                builder.AddAttribute(52, "class", "sb-pagination__pages");
                 foreach (var pageNumber in GetVisiblePageNumbers())
                 {
                     // -1 is the ellipsis marker from GetVisiblePageNumbers; every other value is a
@@ -104,156 +107,156 @@ namespace ValdeRa.VelneNix.Components.Data
                     if (pageNumber == -1)
                     {
                         // Ellipsis
-                        __builder.OpenElement(53, "span");
-                        __builder.AddAttribute(54, "class", "sb-pagination__ellipsis");
-                        __builder.OpenComponent<global::ValdeRa.VelneNix.Components.Common.SbIcon>(55);
-                        __builder.AddComponentParameter(56, "Name", (object)"more-horizontal");
-                        __builder.AddComponentParameter(57, "Size", (object)(SbSize)SbSize.Sm);
-                        __builder.CloseComponent();
-                        __builder.CloseElement();
+                        builder.OpenElement(53, "span");
+                        builder.AddAttribute(54, "class", "sb-pagination__ellipsis");
+                        builder.OpenComponent<SbIcon>(55);
+                        builder.AddComponentParameter(56, "Name", "more-horizontal");
+                        builder.AddComponentParameter(57, "Size", SbSize.Sm);
+                        builder.CloseComponent();
+                        builder.CloseElement();
                         continue;
                     }
 
-                    __builder.OpenComponent<global::ValdeRa.VelneNix.Components.Actions.SbButton>(58);
+                    builder.OpenComponent<SbButton>(58);
                     // Only the current page is rendered filled, in the primary color.
-                    __builder.AddComponentParameter(59, "Color", (object)(pageNumber == PageIndex ? SbColor.Primary : SbColor.Default));
-                    __builder.AddComponentParameter(60, "Variant", (object)(pageNumber == PageIndex ? SbButtonVariant.Filled : SbButtonVariant.Ghost));
-                    __builder.AddComponentParameter(61, "Size", (object)(SbSize)SbSize.Sm);
+                    builder.AddComponentParameter(59, "Color", pageNumber == PageIndex ? SbColor.Primary : SbColor.Default);
+                    builder.AddComponentParameter(60, "Variant", pageNumber == PageIndex ? SbButtonVariant.Filled : SbButtonVariant.Ghost);
+                    builder.AddComponentParameter(61, "Size", SbSize.Sm);
                     // Each foreach iteration has its own pageNumber, so every button's lambda
                     // navigates to its own page.
-                    __builder.AddComponentParameter(62, "OnClick", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (global::System.Func<global::System.Threading.Tasks.Task>)(() => GoToPage(pageNumber))));
+                    builder.AddComponentParameter(62, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => GoToPage(pageNumber)));
                     // Page numbers are zero-based internally and shown one-based, so the format
                     // receives pageNumber + 1.
-                    __builder.AddAttribute(63, "aria-label", (object)string.Format(PageAriaLabelFormat ?? (string)L["PageAriaLabelFormat"], pageNumber + 1));
-                    __builder.AddComponentParameter(64, "Class", (object)"sb-pagination__page");
-                    __builder.AddAttribute(65, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
+                    builder.AddAttribute(63, "aria-label", string.Format(PageAriaLabelFormat ?? L["PageAriaLabelFormat"], pageNumber + 1));
+                    builder.AddComponentParameter(64, "Class", "sb-pagination__page");
+                    builder.AddAttribute(65, "ChildContent", (RenderFragment)(childBuilder =>
                     {
-                        __builder2.AddContent(66, pageNumber + 1);
+                        childBuilder.AddContent(66, pageNumber + 1);
                     }));
-                    __builder.CloseComponent();
+                    builder.CloseComponent();
                 }
 
-                __builder.CloseElement();
+                builder.CloseElement();
             }
 
-            __builder.OpenComponent<global::ValdeRa.VelneNix.Components.Actions.SbIconButton>(67);
-            __builder.AddComponentParameter(68, "Color", (object)(SbColor)SbColor.Default);
-            __builder.AddComponentParameter(69, "Variant", (object)(global::ValdeRa.VelneNix.Components.Actions.SbButtonVariant)SbButtonVariant.Ghost);
-            __builder.AddComponentParameter(70, "Size", (object)(SbSize)SbSize.Sm);
-            __builder.AddComponentParameter(71, "Disabled", (object)(bool)IsLastPage);
-            __builder.AddComponentParameter(72, "OnClick", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (global::System.Func<global::System.Threading.Tasks.Task>)GoToNextPage));
-            __builder.AddComponentParameter(73, "AriaLabel", (object)(NextPageLabel ?? (string)L["NextPage"]));
-            __builder.AddComponentParameter(74, "Title", (object)(NextPageLabel ?? (string)L["NextPage"]));
-            __builder.AddComponentParameter(75, "Class", (object)"sb-pagination__button");
-            __builder.AddAttribute(76, "Icon", (global::Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
+            builder.OpenComponent<SbIconButton>(67);
+            builder.AddComponentParameter(68, "Color", SbColor.Default);
+            builder.AddComponentParameter(69, "Variant", SbButtonVariant.Ghost);
+            builder.AddComponentParameter(70, "Size", SbSize.Sm);
+            builder.AddComponentParameter(71, "Disabled", IsLastPage);
+            builder.AddComponentParameter(72, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, GoToNextPage));
+            builder.AddComponentParameter(73, "AriaLabel", NextPageLabel ?? L["NextPage"]);
+            builder.AddComponentParameter(74, "Title", NextPageLabel ?? L["NextPage"]);
+            builder.AddComponentParameter(75, "Class", "sb-pagination__button");
+            builder.AddAttribute(76, "Icon", (RenderFragment)(childBuilder =>
             {
-                __builder2.OpenComponent<global::ValdeRa.VelneNix.Components.Common.SbIcon>(77);
-                __builder2.AddComponentParameter(78, "Name", (object)"chevron-right");
-                __builder2.AddComponentParameter(79, "Mirror", (object)(bool)true);
-                __builder2.CloseComponent();
+                childBuilder.OpenComponent<SbIcon>(77);
+                childBuilder.AddComponentParameter(78, "Name", "chevron-right");
+                childBuilder.AddComponentParameter(79, "Mirror", true);
+                childBuilder.CloseComponent();
             }));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(80, "\n            \n            ");
-            __builder.OpenComponent<global::ValdeRa.VelneNix.Components.Actions.SbIconButton>(81);
-            __builder.AddComponentParameter(82, "Color", (object)(SbColor)SbColor.Default);
-            __builder.AddComponentParameter(83, "Variant", (object)(global::ValdeRa.VelneNix.Components.Actions.SbButtonVariant)SbButtonVariant.Ghost);
-            __builder.AddComponentParameter(84, "Size", (object)(SbSize)SbSize.Sm);
-            __builder.AddComponentParameter(85, "Disabled", (object)(bool)IsLastPage);
-            __builder.AddComponentParameter(86, "OnClick", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (global::System.Func<global::System.Threading.Tasks.Task>)GoToLastPage));
-            __builder.AddComponentParameter(87, "AriaLabel", (object)(LastPageLabel ?? (string)L["LastPage"]));
-            __builder.AddComponentParameter(88, "Title", (object)(LastPageLabel ?? (string)L["LastPage"]));
-            __builder.AddComponentParameter(89, "Class", (object)"sb-pagination__button");
-            __builder.AddAttribute(90, "Icon", (global::Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
+            builder.CloseComponent();
+            builder.AddMarkupContent(80, "\n            \n            ");
+            builder.OpenComponent<SbIconButton>(81);
+            builder.AddComponentParameter(82, "Color", SbColor.Default);
+            builder.AddComponentParameter(83, "Variant", SbButtonVariant.Ghost);
+            builder.AddComponentParameter(84, "Size", SbSize.Sm);
+            builder.AddComponentParameter(85, "Disabled", IsLastPage);
+            builder.AddComponentParameter(86, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, GoToLastPage));
+            builder.AddComponentParameter(87, "AriaLabel", LastPageLabel ?? L["LastPage"]);
+            builder.AddComponentParameter(88, "Title", LastPageLabel ?? L["LastPage"]);
+            builder.AddComponentParameter(89, "Class", "sb-pagination__button");
+            builder.AddAttribute(90, "Icon", (RenderFragment)(childBuilder =>
             {
-                __builder2.OpenComponent<global::ValdeRa.VelneNix.Components.Common.SbIcon>(91);
-                __builder2.AddComponentParameter(92, "Name", (object)"chevrons-right");
-                __builder2.AddComponentParameter(93, "Mirror", (object)(bool)true);
-                __builder2.CloseComponent();
+                childBuilder.OpenComponent<SbIcon>(91);
+                childBuilder.AddComponentParameter(92, "Name", "chevrons-right");
+                childBuilder.AddComponentParameter(93, "Mirror", true);
+                childBuilder.CloseComponent();
             }));
-            __builder.CloseComponent();
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.CloseComponent();
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
         }
 
         /// <summary>
-        /// Geçerli sayfa indeksi (sıfır tabanlı).
+        /// Current page index (zero-based).
         /// </summary>
         [Parameter]
         public int PageIndex { get; set; }
 
         /// <summary>
-        /// Sayfa indeksi değiştiğinde tetiklenen callback.
+        /// Callback raised when the page index changes.
         /// </summary>
         [Parameter] public EventCallback<int> PageIndexChanged { get; set; }
         /// <summary>
-        /// Sayfa boyutu değiştiğinde tetiklenen callback.
+        /// Callback raised when the page size changes.
         /// </summary>
         [Parameter] public EventCallback<int> PageSizeChanged { get; set; }
 
         /// <summary>
-        /// Sayfalanacak toplam öğe sayısı.
+        /// Total number of items to page through.
         /// </summary>
         [Parameter] public long TotalCount { get; set; }
 
         /// <summary>
-        /// Sayfa boyutu seçicisinin etiketi.
+        /// Label of the page size selector.
         /// </summary>
         [Parameter] public string? PageSizeLabel { get; set; }
         /// <summary>
-        /// Özel CSS sınıfları.
+        /// Custom CSS classes.
         /// </summary>
         [Parameter] public string? Class { get; set; }
         /// <summary>
-        /// "İlk Sayfa" düğmesi için erişilebilirlik etiketi.
+        /// Accessibility label for the "First page" button.
         /// </summary>
         [Parameter] public string? FirstPageLabel { get; set; }
         /// <summary>
-        /// "Önceki Sayfa" düğmesi için erişilebilirlik etiketi.
+        /// Accessibility label for the "Previous page" button.
         /// </summary>
         [Parameter] public string? PreviousPageLabel { get; set; }
         /// <summary>
-        /// "Sonraki Sayfa" düğmesi için erişilebilirlik etiketi.
+        /// Accessibility label for the "Next page" button.
         /// </summary>
         [Parameter] public string? NextPageLabel { get; set; }
         /// <summary>
-        /// "Son Sayfa" düğmesi için erişilebilirlik etiketi.
+        /// Accessibility label for the "Last page" button.
         /// </summary>
         [Parameter] public string? LastPageLabel { get; set; }
         /// <summary>
-        /// Sayfa numaralarının erişilebilirlik etiketi şablonu (sayfa numarasıyla {0}).
+        /// Accessibility label format of the page numbers ({0} is the page number).
         /// </summary>
         [Parameter] public string? PageAriaLabelFormat { get; set; }
         /// <summary>
-        /// Sayfa bilgisi için özel "Öğe yok" metni.
+        /// Custom "No items" text for the page info.
         /// </summary>
         [Parameter] public string? NoItemsText { get; set; }
         /// <summary>
-        /// Sayfa bilgisinin biçim şablonu ({0} = Başlangıç, {1} = Bitiş, {2} = Toplam).
+        /// Format of the page info ({0} = start, {1} = end, {2} = total).
         /// </summary>
         [Parameter] public string? PageInfoFormat { get; set; }
         /// <summary>
-        /// Boyut seçicisi için sayfa başına gösterilecek öğe sayısı.
+        /// Number of items shown per page, as chosen in the size selector.
         /// </summary>
         [Parameter] public int PageSize { get; set; } = 10;
         /// <summary>
-        /// Sayfa boyutu seçiciyi göster.
+        /// Show the page size selector.
         /// </summary>
         [Parameter] public bool ShowPageSizeSelector { get; set; } = true;
         /// <summary>
-        /// Boyut seçicisi için kullanılabilir seçenekler.
+        /// Options offered by the size selector.
         /// </summary>
         [Parameter] public int[] PageSizeOptions { get; set; } = new[] { 5, 10, 25, 50, 100 };
         /// <summary>
-        /// Sayfa numaralarını göster.
+        /// Show the page numbers.
         /// </summary>
         [Parameter] public bool ShowPageNumbers { get; set; } = true;
         /// <summary>
-        /// Ellipsis (...) göstermeden önce gösterilen maksimum sayfa numarası düğmesi sayısı.
+        /// Maximum number of page number buttons shown before an ellipsis (...) is used.
         /// </summary>
         [Parameter] public int MaxVisiblePages { get; set; } = 5;
         /// <summary>
-        /// Mobil/dar viewport'ta (≤640px) kullanılacak daha az sayıda sayfa düğmesi.
+        /// Smaller number of page buttons used on a mobile or narrow viewport (≤640px).
         /// </summary>
         [Parameter] public int MaxVisiblePagesMobile { get; set; } = 3;
 
@@ -297,7 +300,7 @@ namespace ValdeRa.VelneNix.Components.Data
                     // The reference lets the script call OnViewportCompactChanged; it is released
                     // in DisposeAsync.
                     _dotNetRef = DotNetObjectReference.Create(this);
-                    // Viewport watcher'ı kaydet ve ilk değeri al
+                    // Register the viewport watcher and read its first value
                     bool isCompact = await JSRuntime.InvokeAsync<bool>("VelneNix.viewport.watchCompact", _viewportWatchId, _dotNetRef, 640);
                     // The 640 passed above is the width limit for the compact layout; the result
                     // picks which maximum the page list uses.
@@ -358,8 +361,8 @@ namespace ValdeRa.VelneNix.Components.Data
         }
 
         /// <summary>
-        /// Mevcut sayfa indeksine göre görünür sayfa numaralarını döndürür.
-        /// Ellipsis (...) için -1, gerçek sayfa numaraları için 0 tabanlı indeksler.
+        /// Returns the visible page numbers around the current page index:
+        /// -1 for an ellipsis (...), zero-based indexes for real page numbers.
         /// </summary>
         private IEnumerable<int> GetVisiblePageNumbers()
         {
@@ -367,7 +370,7 @@ namespace ValdeRa.VelneNix.Components.Data
             // no numbered buttons are rendered.
             if (TotalPages <= _effectiveMaxVisiblePages)
             {
-                // Tüm sayfalar gösterilebilir
+                // All pages can be shown
                 for (int i = 0; i < TotalPages; i++)
                 {
                     yield return i;
@@ -375,11 +378,11 @@ namespace ValdeRa.VelneNix.Components.Data
                 yield break;
             }
 
-            // Ellipsis durumları: geçerli sayfa etrafında pencere göster
+            // With ellipses: show a window around the current page
             
             if (_effectiveMaxVisiblePages <= 3)
             {
-                // Ellipsis yok, sadece düğmeler
+                // No ellipsis, buttons only
                 yield return 0;
                 // With three or fewer slots there is no room for ellipses, so only the first,
                 // current and last pages are shown. The current page is skipped when it is the
@@ -391,7 +394,7 @@ namespace ValdeRa.VelneNix.Components.Data
                 yield break;
             }
 
-            // İlk sayfa
+            // First page
             yield return 0;
 
             // Pages shown on each side of the current page, after reserving slots for the first
@@ -401,7 +404,7 @@ namespace ValdeRa.VelneNix.Components.Data
             var rangeStart = Math.Max(1, PageIndex - halfVisible);
             var rangeEnd = Math.Min(TotalPages - 2, PageIndex + halfVisible);
 
-            // Sayfa başında veya sonunda olduğunda penceremizi ayarla
+            // Adjust the window at the start or end of the pages
             if (PageIndex <= halfVisible + 1)
             {
                 // Near the start the window is stretched rather than centred, so the number of
@@ -416,7 +419,7 @@ namespace ValdeRa.VelneNix.Components.Data
                 rangeStart = Math.Max(1, TotalPages - _effectiveMaxVisiblePages + 1);
             }
 
-            // İlk sayfa ile pencere başlangıcı arasında ...?
+            // ... between the first page and the window start?
             if (rangeStart > 1)
             {
                 // An ellipsis marks only a real gap; a window starting at index 1 sits directly
@@ -424,13 +427,13 @@ namespace ValdeRa.VelneNix.Components.Data
                 yield return -1; // Ellipsis
             }
 
-            // Pencere sayfaları
+            // Window pages
             for (int i = rangeStart; i <= rangeEnd; i++)
             {
                 yield return i;
             }
 
-            // Pencere sonu ile son sayfa arasında ...?
+            // ... between the window end and the last page?
             if (rangeEnd < TotalPages - 2)
             {
                 // Likewise, there is no ellipsis when the window already reaches the page before
@@ -438,7 +441,7 @@ namespace ValdeRa.VelneNix.Components.Data
                 yield return -1; // Ellipsis
             }
 
-            // Son sayfa
+            // Last page
             if (TotalPages > 1)
             {
                 yield return TotalPages - 1;
@@ -470,7 +473,7 @@ namespace ValdeRa.VelneNix.Components.Data
                 // page has no counterpart at 50 per page, which gives only 2 pages. The reset is
                 // raised even when the index is already 0.
                 await PageSizeChanged.InvokeAsync(newSize);
-                // Boyut değiştiğinde ilk sayfaya dön
+                // Back to the first page when the size changes
                 await PageIndexChanged.InvokeAsync(0);
             }
         }

@@ -27,57 +27,57 @@ public class SbStatCard : ComponentBase
     /// Sequence numbers are fixed per source position and must stay constant across renders so the
     /// diff can match frames; conditional blocks keep their own numbers whether or not they render.
     /// </summary>
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
+        builder.OpenElement(0, "div");
         // A null Class concatenates as empty, leaving a trailing space in the class attribute.
-        __builder.AddAttribute(1, "class", "sb-stat-card " + Class);
+        builder.AddAttribute(1, "class", "sb-stat-card " + Class);
 
         // Icon
         if (Icon != null)
         {
-            __builder.OpenElement(2, "div");
-            __builder.AddAttribute(3, "class", "sb-stat-card__icon");
-            __builder.AddContent(4, Icon);
-            __builder.CloseElement();
+            builder.OpenElement(2, "div");
+            builder.AddAttribute(3, "class", "sb-stat-card__icon");
+            builder.AddContent(4, Icon);
+            builder.CloseElement();
         }
 
         // Content
-        __builder.OpenElement(5, "div");
-        __builder.AddAttribute(6, "class", "sb-stat-card__content");
+        builder.OpenElement(5, "div");
+        builder.AddAttribute(6, "class", "sb-stat-card__content");
 
-        __builder.OpenElement(7, "div");
-        __builder.AddAttribute(8, "class", "sb-stat-card__label");
-        __builder.AddContent(9, Label);
-        __builder.CloseElement();
+        builder.OpenElement(7, "div");
+        builder.AddAttribute(8, "class", "sb-stat-card__label");
+        builder.AddContent(9, Label);
+        builder.CloseElement();
 
-        __builder.AddMarkupContent(10, "\n        ");
+        builder.AddMarkupContent(10, "\n        ");
 
-        __builder.OpenElement(11, "div");
-        __builder.AddAttribute(12, "class", "sb-stat-card__value");
+        builder.OpenElement(11, "div");
+        builder.AddAttribute(12, "class", "sb-stat-card__value");
 
         // Empty and null prefixes are both skipped, so no empty span is emitted; the same rule
         // applies to suffix, trend label and description.
         if (!string.IsNullOrEmpty(Prefix))
         {
-            __builder.OpenElement(13, "span");
-            __builder.AddAttribute(14, "class", "sb-stat-card__prefix");
-            __builder.AddContent(15, Prefix);
-            __builder.CloseElement();
+            builder.OpenElement(13, "span");
+            builder.AddAttribute(14, "class", "sb-stat-card__prefix");
+            builder.AddContent(15, Prefix);
+            builder.CloseElement();
         }
 
         // Value is always written, even when empty, so the value row keeps its element.
-        __builder.AddContent(16, Value);
+        builder.AddContent(16, Value);
 
         if (!string.IsNullOrEmpty(Suffix))
         {
-            __builder.OpenElement(17, "span");
-            __builder.AddAttribute(18, "class", "sb-stat-card__suffix");
-            __builder.AddContent(19, Suffix);
-            __builder.CloseElement();
+            builder.OpenElement(17, "span");
+            builder.AddAttribute(18, "class", "sb-stat-card__suffix");
+            builder.AddContent(19, Suffix);
+            builder.CloseElement();
         }
 
-        __builder.CloseElement();
+        builder.CloseElement();
 
         // Trend
         if (ShowTrend && Trend != null)
@@ -86,57 +86,57 @@ public class SbStatCard : ComponentBase
             var isPositive = Trend >= 0;
             var trendClass = isPositive ? "sb-stat-card__trend--positive" : "sb-stat-card__trend--negative";
 
-            __builder.OpenElement(20, "div");
-            __builder.AddAttribute(21, "class", "sb-stat-card__trend " + trendClass);
+            builder.OpenElement(20, "div");
+            builder.AddAttribute(21, "class", "sb-stat-card__trend " + trendClass);
 
-            __builder.OpenElement(22, "span");
-            __builder.AddAttribute(23, "class", "sb-stat-card__trend-icon");
-            __builder.OpenComponent<SbIcon>(24);
-            __builder.AddComponentParameter(25, "Name", isPositive ? "arrow-up" : "arrow-down");
-            __builder.AddComponentParameter(26, "Size", SbSize.Sm);
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(22, "span");
+            builder.AddAttribute(23, "class", "sb-stat-card__trend-icon");
+            builder.OpenComponent<SbIcon>(24);
+            builder.AddComponentParameter(25, "Name", isPositive ? "arrow-up" : "arrow-down");
+            builder.AddComponentParameter(26, "Size", SbSize.Sm);
+            builder.CloseComponent();
+            builder.CloseElement();
 
-            __builder.AddMarkupContent(27, "\n                ");
+            builder.AddMarkupContent(27, "\n                ");
 
-            __builder.OpenElement(28, "span");
-            __builder.AddAttribute(29, "class", "sb-stat-card__trend-value");
+            builder.OpenElement(28, "span");
+            builder.AddAttribute(29, "class", "sb-stat-card__trend-value");
             // Trend is shown as a magnitude because the arrow already carries the sign; "0.#"
             // keeps at most one decimal, so 12.34 shows as "12.3%" and -5 as "5%".
-            __builder.AddContent(30, Math.Abs(Trend.Value).ToString("0.#"));
-            __builder.AddContent(31, "%");
-            __builder.CloseElement();
+            builder.AddContent(30, Math.Abs(Trend.Value).ToString("0.#"));
+            builder.AddContent(31, "%");
+            builder.CloseElement();
 
             if (!string.IsNullOrEmpty(TrendLabel))
             {
-                __builder.OpenElement(32, "span");
-                __builder.AddAttribute(33, "class", "sb-stat-card__trend-label");
-                __builder.AddContent(34, TrendLabel);
-                __builder.CloseElement();
+                builder.OpenElement(32, "span");
+                builder.AddAttribute(33, "class", "sb-stat-card__trend-label");
+                builder.AddContent(34, TrendLabel);
+                builder.CloseElement();
             }
 
-            __builder.CloseElement();
+            builder.CloseElement();
         }
 
         if (!string.IsNullOrEmpty(Description))
         {
-            __builder.OpenElement(35, "div");
-            __builder.AddAttribute(36, "class", "sb-stat-card__description");
-            __builder.AddContent(37, Description);
-            __builder.CloseElement();
+            builder.OpenElement(35, "div");
+            builder.AddAttribute(36, "class", "sb-stat-card__description");
+            builder.AddContent(37, Description);
+            builder.CloseElement();
         }
 
-        __builder.CloseElement();
+        builder.CloseElement();
 
         // Actions
         if (Actions != null)
         {
-            __builder.OpenElement(38, "div");
-            __builder.AddAttribute(39, "class", "sb-stat-card__actions");
-            __builder.AddContent(40, Actions);
-            __builder.CloseElement();
+            builder.OpenElement(38, "div");
+            builder.AddAttribute(39, "class", "sb-stat-card__actions");
+            builder.AddContent(40, Actions);
+            builder.CloseElement();
         }
 
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 }
