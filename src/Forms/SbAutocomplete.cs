@@ -288,9 +288,8 @@ public class SbAutocomplete<TItem> : ComponentBase, IDisposable
             _isOpen = true;
 
             // The script decides whether the list opens upward, measured from the anchor element.
-            var shouldFlip = await JSRuntime.InvokeAsync<bool>(
+            _shouldFlip = await JSRuntime.InvokeAsync<bool>(
                 "VelneNix.select.shouldFlipUp", _anchorRef, 300);
-            _shouldFlip = shouldFlip;
 
             StateHasChanged();
         }

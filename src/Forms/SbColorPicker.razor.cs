@@ -308,11 +308,10 @@ public class SbColorPicker : ComponentBase, IDisposable
             await JSRuntime.InvokeVoidAsync("VelneNix.clickAway.register", _anchorRef, _dotNetRef, "OnClickAway");
 
             // Check if dropdown should open upward
-            bool shouldFlip = await JSRuntime.InvokeAsync<bool>(
+            _shouldFlip = await JSRuntime.InvokeAsync<bool>(
                 "VelneNix.select.shouldFlipUp",
                 _anchorRef, 350); // Estimated dropdown height
 
-            _shouldFlip = shouldFlip;
             // The JS calls are awaited after the click handler began, so a render is requested
             // once the flip result is known.
             StateHasChanged();
@@ -335,18 +334,18 @@ public class SbColorPicker : ComponentBase, IDisposable
 
     private void OnHexInput(ChangeEventArgs e)
     {
-        var val = e.Value?.ToString() ?? "";
+        var hex = e.Value?.ToString() ?? "";
         // A leading "#" is added, so an empty field gives a draft of "#".
-        if (!val.StartsWith("#")) val = "#" + val;
-        _tempValue = val;
+        if (!hex.StartsWith("#")) hex = "#" + hex;
+        _tempValue = hex;
     }
 
     private void OnOpacityChange(ChangeEventArgs e)
     {
         // Non-numeric slider input leaves the previous opacity.
-        if (int.TryParse(e.Value?.ToString(), out var o))
+        if (int.TryParse(e.Value?.ToString(), out var opacity))
         {
-            _opacity = o;
+            _opacity = opacity;
         }
     }
 

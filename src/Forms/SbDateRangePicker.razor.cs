@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -29,22 +30,22 @@ public class SbDateRangePicker : ComponentBase, IDisposable
 
     // State
     private bool _isOpen;
-    private System.DateTime _displayMonth;
-    private System.DateTime _rightDisplayMonth;
+    private DateTime _displayMonth;
+    private DateTime _rightDisplayMonth;
 
     // Cache
-    private System.Globalization.CultureInfo _culture = System.Globalization.CultureInfo.CurrentUICulture;
+    private CultureInfo _culture = CultureInfo.CurrentUICulture;
     private string[] _dayNames = [];
     private bool _isRtl;
     private bool _shouldFlip; // Popover flip state
-    private List<System.DateTime> _leftCalendarDays = new();
-    private List<System.DateTime> _rightCalendarDays = new();
+    private List<DateTime> _leftCalendarDays = new();
+    private List<DateTime> _rightCalendarDays = new();
     
     // Selection state for two-click selection
-    private System.DateTime? _startDate;
-    private System.DateTime? _endDate;
+    private DateTime? _startDate;
+    private DateTime? _endDate;
     private bool _selectingStart = true;
-    private System.DateTime? _hoverDate; // For preview range highlighting
+    private DateTime? _hoverDate; // For preview range highlighting
     
     // Preset select value (reset after each selection)
     private string _presetSelectValue = "";
@@ -169,7 +170,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// Gets the effective calendar system based on the parameter or the current culture.
     /// </summary>
     private SbCalendarSystem EffectiveCalendarSystem => 
-        CalendarSystem ?? SbCalendarHelper.GetCalendarSystemFromCulture(System.Globalization.CultureInfo.CurrentUICulture);
+        CalendarSystem ?? SbCalendarHelper.GetCalendarSystemFromCulture(CultureInfo.CurrentUICulture);
     #endregion
 
     #region Lifecycle Methods
@@ -515,7 +516,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
         // Left calendar shows start date's month or today's month
         _displayMonth = Value?.Start.HasValue == true 
             ? SbCalendarHelper.GetMonthStart(SbCalendarHelper.ToDateTime(Value.Start.Value), _culture)
-            : SbCalendarHelper.GetMonthStart(System.DateTime.Today, _culture);
+            : SbCalendarHelper.GetMonthStart(DateTime.Today, _culture);
         
         // Right calendar shows next month
         _rightDisplayMonth = _culture.DateTimeFormat.Calendar.AddMonths(_displayMonth, 1);
@@ -582,7 +583,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// <summary>
     /// Gets the Year and Month text.
     /// </summary>
-    private string GetMonthYearText(System.DateTime month)
+    private string GetMonthYearText(DateTime month)
     {
         return $"{SbCalendarHelper.GetMonthName(month, _culture)} {SbCalendarHelper.GetYear(month, _culture)}";
     }
@@ -600,14 +601,13 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// <summary>
     /// Gets the CSS class for a day cell.
     /// </summary>
-    private string GetDayClass(System.DateTime day, bool isCurrentMonth)
+    private string GetDayClass(DateTime day, bool isCurrentMonth)
     {
         var classes = new List<string> { "sb-daterangepicker__day" };
 
         if (!isCurrentMonth)
             classes.Add("sb-daterangepicker__day--other-month");
 
-        var dayOnly = SbCalendarHelper.ToDateOnly(day);
         // Only the date parts are compared, so any time component on the stored dates does not
         // affect matching.
         var isStart = _startDate.HasValue && day.Date == _startDate.Value.Date;
@@ -615,7 +615,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
         var isInRange = IsInRange(day);
         var isPreview = IsInPreviewRange(day);
         // Today is taken from the local clock on each render.
-        var isToday = day.Date == System.DateTime.Today;
+        var isToday = day.Date == DateTime.Today;
 
         if (isStart) classes.Add("sb-daterangepicker__day--start");
         if (isEnd) classes.Add("sb-daterangepicker__day--end");
@@ -632,7 +632,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// <summary>
     /// Checks if a day is within the selected range.
     /// </summary>
-    private bool IsInRange(System.DateTime day)
+    private bool IsInRange(DateTime day)
     {
         if (!_startDate.HasValue || !_endDate.HasValue) return false;
         // Both bounds are exclusive, so the start and end cells get only their own start and end
@@ -643,7 +643,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// <summary>
     /// Checks if a day is in the preview range (hovering).
     /// </summary>
-    private bool IsInPreviewRange(System.DateTime day)
+    private bool IsInPreviewRange(DateTime day)
     {
         // The preview applies only while a start is chosen and the end is still open. Once both
         // ends are set, IsInRange takes over.
@@ -664,7 +664,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// <summary>
     /// Checks if a day is disabled.
     /// </summary>
-    private bool IsDayDisabled(System.DateTime day)
+    private bool IsDayDisabled(DateTime day)
     {
         var dateOnly = SbCalendarHelper.ToDateOnly(day);
         
@@ -739,7 +739,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// Handles day selection with two-click logic.
     /// First click: sets start date, second click: sets end date.
     /// </summary>
-    private void SelectDay(System.DateTime day)
+    private void SelectDay(DateTime day)
     {
         // Disabled days ignore clicks even if the button's disabled attribute is bypassed.
         if (IsDayDisabled(day)) return;
@@ -769,7 +769,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// <summary>
     /// Handles day hover for preview highlighting.
     /// </summary>
-    private void OnDayHover(System.DateTime day)
+    private void OnDayHover(DateTime day)
     {
         // Only set hover state when we're waiting for end date
         if (!_selectingStart && _startDate.HasValue && !_endDate.HasValue)
@@ -860,7 +860,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// </summary>
     private void SelectPreset(int daysBack)
     {
-        var today = System.DateTime.Today;
+        var today = DateTime.Today;
         // The range includes both ends and today, so a value of 7 selects 7 days, from today - 6,
         // and 0 yields today alone.
         var start = today.AddDays(-Math.Max(daysBack - 1, 0));
@@ -879,7 +879,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// </summary>
     private void SelectThisMonth()
     {
-        var today = System.DateTime.Today;
+        var today = DateTime.Today;
         // This month runs from its first day up to today, not to the month's last day.
         _startDate = SbCalendarHelper.GetMonthStart(today, _culture);
         _endDate = today;
@@ -894,7 +894,7 @@ public class SbDateRangePicker : ComponentBase, IDisposable
     /// </summary>
     private void SelectLastMonth()
     {
-        var today = System.DateTime.Today;
+        var today = DateTime.Today;
         // The month start of today minus one day is the last day of the previous month. Its own
         // month start is then the first day of that month, in the active calendar system.
         var lastDayOfLastMonth = SbCalendarHelper.GetMonthStart(today, _culture).AddDays(-1);

@@ -337,11 +337,10 @@ public class SbSelect<TItem, TValue> : ComponentBase, IDisposable
             await JSRuntime.InvokeVoidAsync("VelneNix.clickAway.register", _anchorRef, _dotNetRef, "OnClickAway");
 
             // Check if we should flip up
-            var shouldFlip = await JSRuntime.InvokeAsync<bool>("VelneNix.select.shouldFlipUp", _anchorRef, 300);
+            _shouldFlip = await JSRuntime.InvokeAsync<bool>("VelneNix.select.shouldFlipUp", _anchorRef, 300);
             // The flip answer arrives after the click handler's first render, so a second render
             // is requested to apply the flip class. 300 is passed as the space needed below the
             // anchor.
-            _shouldFlip = shouldFlip;
             StateHasChanged();
         }
         else

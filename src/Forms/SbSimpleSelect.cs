@@ -165,10 +165,9 @@ namespace ValdeRa.VelneNix.Components.Forms
                 await JSRuntime.InvokeVoidAsync("VelneNix.clickAway.register", _anchorRef, _dotNetRef, "OnClickAway");
 
                 // Check if dropdown should flip up (expected dropdown height ≈ 300px)
-                bool shouldFlip = await JSRuntime.InvokeAsync<bool>(
+                _shouldFlip = await JSRuntime.InvokeAsync<bool>(
                     "VelneNix.select.shouldFlipUp",
                     _anchorRef, 300);
-                _shouldFlip = shouldFlip;
 
                 // This is needed because _shouldFlip changes after an await. The event handler's
                 // own re-render may already have run with the old value.
@@ -234,14 +233,14 @@ namespace ValdeRa.VelneNix.Components.Forms
 
         // ─── RENDER ──────────────────────────────────────────────────────────
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // Cascade context to child options (they register via cascade) — hidden visually
-            __builder.OpenComponent<CascadingValue<ISbSelectOptionContext<TValue>>>(0);
+            builder.OpenComponent<CascadingValue<ISbSelectOptionContext<TValue>>>(0);
             // Children get this component as context and register themselves while this fragment
             // renders.
-            __builder.AddComponentParameter(1, "Value", (ISbSelectOptionContext<TValue>)this);
-            __builder.AddComponentParameter(2, "ChildContent", (RenderFragment)(childBuilder =>
+            builder.AddComponentParameter(1, "Value", (ISbSelectOptionContext<TValue>)this);
+            builder.AddComponentParameter(2, "ChildContent", (RenderFragment)(childBuilder =>
             {
                 // Option children render inside a hidden div. Only their registered info is shown
                 // in the dropdown.
@@ -250,110 +249,110 @@ namespace ValdeRa.VelneNix.Components.Forms
                 childBuilder.AddContent(5, ChildContent);
                 childBuilder.CloseElement();
             }));
-            __builder.CloseComponent();
+            builder.CloseComponent();
 
             // Trigger / anchor
-            __builder.OpenElement(6, "div");
-            __builder.AddAttribute(7, "class", "sb-select-anchor " + Class);
-            __builder.AddAttribute(8, "style", Style);
-            __builder.AddElementReferenceCapture(9, element => _anchorRef = element);
+            builder.OpenElement(6, "div");
+            builder.AddAttribute(7, "class", "sb-select-anchor " + Class);
+            builder.AddAttribute(8, "style", Style);
+            builder.AddElementReferenceCapture(9, element => _anchorRef = element);
 
             if (!string.IsNullOrEmpty(Label))
             {
-                __builder.OpenElement(10, "label");
-                __builder.AddAttribute(11, "class", "sb-select-label");
-                __builder.AddContent(12, Label);
-                __builder.CloseElement();
+                builder.OpenElement(10, "label");
+                builder.AddAttribute(11, "class", "sb-select-label");
+                builder.AddContent(12, Label);
+                builder.CloseElement();
             }
 
-            __builder.OpenElement(13, "div");
-            __builder.AddAttribute(14, "class", "sb-select-trigger");
+            builder.OpenElement(13, "div");
+            builder.AddAttribute(14, "class", "sb-select-trigger");
 
-            __builder.OpenElement(15, "button");
-            __builder.AddAttribute(16, "type", "button");
-            __builder.AddAttribute(17, "class", "sb-select-trigger__main");
-            __builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Toggle));
-            __builder.AddAttribute(19, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
-            __builder.AddAttribute(20, "disabled", Disabled);
-            __builder.AddAttribute(21, "aria-haspopup", "listbox");
-            __builder.AddAttribute(22, "aria-expanded", _isOpen ? "true" : "false");
-            __builder.AddAttribute(23, "aria-labelledby", Id);
+            builder.OpenElement(15, "button");
+            builder.AddAttribute(16, "type", "button");
+            builder.AddAttribute(17, "class", "sb-select-trigger__main");
+            builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Toggle));
+            builder.AddAttribute(19, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
+            builder.AddAttribute(20, "disabled", Disabled);
+            builder.AddAttribute(21, "aria-haspopup", "listbox");
+            builder.AddAttribute(22, "aria-expanded", _isOpen ? "true" : "false");
+            builder.AddAttribute(23, "aria-labelledby", Id);
 
-            __builder.OpenElement(24, "span");
-            __builder.AddAttribute(25, "class", HasValue ? "sb-select-trigger__value" : "sb-select-trigger__placeholder");
+            builder.OpenElement(24, "span");
+            builder.AddAttribute(25, "class", HasValue ? "sb-select-trigger__value" : "sb-select-trigger__placeholder");
             // The Placeholder parameter wins over the localized default.
-            __builder.AddContent(26, HasValue ? GetDisplayText() : (Placeholder ?? L["Select_Placeholder"].Value));
-            __builder.CloseElement();
+            builder.AddContent(26, HasValue ? GetDisplayText() : (Placeholder ?? L["Select_Placeholder"].Value));
+            builder.CloseElement();
 
             // Without a clear button the chevron sits inside the main button. With one, it is
             // rendered after the clear button instead. Exactly one chevron is shown either way.
             if (!Clearable || !HasValue || Disabled)
             {
-                __builder.OpenElement(27, "span");
-                __builder.AddAttribute(28, "class", IconClass);
-                __builder.OpenComponent<SbIcon>(29);
-                __builder.AddComponentParameter(30, "Name", "chevron-down");
-                __builder.AddComponentParameter(31, "Size", SbSize.Sm);
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.OpenElement(27, "span");
+                builder.AddAttribute(28, "class", IconClass);
+                builder.OpenComponent<SbIcon>(29);
+                builder.AddComponentParameter(30, "Name", "chevron-down");
+                builder.AddComponentParameter(31, "Size", SbSize.Sm);
+                builder.CloseComponent();
+                builder.CloseElement();
             }
-            __builder.CloseElement();
+            builder.CloseElement();
 
             // Clear button — outside main trigger to avoid event bubbling
             if (Clearable && HasValue && !Disabled)
             {
-                __builder.OpenElement(32, "button");
-                __builder.AddAttribute(33, "type", "button");
-                __builder.AddAttribute(34, "class", "sb-select-trigger__clear");
-                __builder.AddAttribute(35, "aria-label", L["Clear"].Value);
+                builder.OpenElement(32, "button");
+                builder.AddAttribute(33, "type", "button");
+                builder.AddAttribute(34, "class", "sb-select-trigger__clear");
+                builder.AddAttribute(35, "aria-label", L["Clear"].Value);
                 // Keeping this out of the tab order leaves keyboard focus on the main trigger.
-                __builder.AddAttribute(36, "tabindex", "-1");
-                __builder.AddAttribute(37, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleClear));
-                __builder.OpenComponent<SbIcon>(38);
-                __builder.AddComponentParameter(39, "Name", "x");
-                __builder.AddComponentParameter(40, "Size", SbSize.Sm);
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.AddAttribute(36, "tabindex", "-1");
+                builder.AddAttribute(37, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleClear));
+                builder.OpenComponent<SbIcon>(38);
+                builder.AddComponentParameter(39, "Name", "x");
+                builder.AddComponentParameter(40, "Size", SbSize.Sm);
+                builder.CloseComponent();
+                builder.CloseElement();
 
-                __builder.OpenElement(41, "span");
-                __builder.AddAttribute(42, "class", IconClass);
-                __builder.OpenComponent<SbIcon>(43);
-                __builder.AddComponentParameter(44, "Name", "chevron-down");
-                __builder.AddComponentParameter(45, "Size", SbSize.Sm);
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.OpenElement(41, "span");
+                builder.AddAttribute(42, "class", IconClass);
+                builder.OpenComponent<SbIcon>(43);
+                builder.AddComponentParameter(44, "Name", "chevron-down");
+                builder.AddComponentParameter(45, "Size", SbSize.Sm);
+                builder.CloseComponent();
+                builder.CloseElement();
             }
-            __builder.CloseElement();
+            builder.CloseElement();
 
             // Dropdown popover
             if (_isOpen)
             {
-                __builder.OpenElement(46, "div");
-                __builder.AddAttribute(47, "class", DropdownClass);
-                __builder.AddAttribute(48, "role", "listbox");
+                builder.OpenElement(46, "div");
+                builder.AddAttribute(47, "class", DropdownClass);
+                builder.AddAttribute(48, "role", "listbox");
 
                 // Search input
                 if (Searchable)
                 {
-                    __builder.OpenElement(49, "div");
-                    __builder.AddAttribute(50, "class", "sb-select-search");
-                    __builder.OpenElement(51, "input");
-                    __builder.AddAttribute(52, "type", "text");
-                    __builder.AddAttribute(53, "class", "sb-select-search__input");
-                    __builder.AddAttribute(54, "placeholder", SearchPlaceholder ?? L["Search_Placeholder"].Value);
-                    __builder.AddAttribute(55, "value", BindConverter.FormatValue(_searchText));
+                    builder.OpenElement(49, "div");
+                    builder.AddAttribute(50, "class", "sb-select-search");
+                    builder.OpenElement(51, "input");
+                    builder.AddAttribute(52, "type", "text");
+                    builder.AddAttribute(53, "class", "sb-select-search__input");
+                    builder.AddAttribute(54, "placeholder", SearchPlaceholder ?? L["Search_Placeholder"].Value);
+                    builder.AddAttribute(55, "value", BindConverter.FormatValue(_searchText));
                     // The search text updates on every keystroke, and FilteredOptions is
                     // recomputed on the next render.
-                    __builder.AddAttribute(56, "oninput", EventCallback.Factory.CreateBinder(this, text => _searchText = text ?? "", _searchText));
-                    __builder.SetUpdatesAttributeName("value");
-                    __builder.AddElementReferenceCapture(57, element => _searchRef = element);
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.AddAttribute(56, "oninput", EventCallback.Factory.CreateBinder(this, text => _searchText = text ?? "", _searchText));
+                    builder.SetUpdatesAttributeName("value");
+                    builder.AddElementReferenceCapture(57, element => _searchRef = element);
+                    builder.CloseElement();
+                    builder.CloseElement();
                 }
 
                 // Options list
-                __builder.OpenElement(58, "div");
-                __builder.AddAttribute(59, "class", "sb-select-options");
+                builder.OpenElement(58, "div");
+                builder.AddAttribute(59, "class", "sb-select-options");
                 // FilteredOptions is evaluated twice here, once for Any and once for the loop.
                 // Both use the same _searchText.
                 if (FilteredOptions.Any())
@@ -361,48 +360,48 @@ namespace ValdeRa.VelneNix.Components.Forms
                     foreach (var option in FilteredOptions)
                     {
                         var isSelected = EqualityComparer<TValue>.Default.Equals(option.Value, Value);
-                        __builder.OpenElement(60, "button");
-                        __builder.AddAttribute(61, "type", "button");
-                        __builder.AddAttribute(62, "class", GetOptionClass(isSelected, option.Disabled));
-                        __builder.AddAttribute(63, "role", "option");
-                        __builder.AddAttribute(64, "aria-selected", isSelected ? "true" : "false");
-                        __builder.AddAttribute(65, "disabled", option.Disabled);
+                        builder.OpenElement(60, "button");
+                        builder.AddAttribute(61, "type", "button");
+                        builder.AddAttribute(62, "class", GetOptionClass(isSelected, option.Disabled));
+                        builder.AddAttribute(63, "role", "option");
+                        builder.AddAttribute(64, "aria-selected", isSelected ? "true" : "false");
+                        builder.AddAttribute(65, "disabled", option.Disabled);
                         // Each option gets its own callback that captures its own option.
-                        __builder.AddAttribute(66, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectOption(option)));
+                        builder.AddAttribute(66, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectOption(option)));
                         if (option.ChildContent is not null)
                         {
                             // Custom option content takes precedence over Text and over the
                             // value's ToString.
-                            __builder.AddContent(67, option.ChildContent);
+                            builder.AddContent(67, option.ChildContent);
                         }
                         else
                         {
-                            __builder.AddContent(68, option.Text ?? option.Value?.ToString() ?? string.Empty);
+                            builder.AddContent(68, option.Text ?? option.Value?.ToString() ?? string.Empty);
                         }
-                        __builder.CloseElement();
+                        builder.CloseElement();
                     }
                 }
                 else
                 {
                     // No results
-                    __builder.OpenElement(69, "div");
-                    __builder.AddAttribute(70, "class", "sb-select-empty");
+                    builder.OpenElement(69, "div");
+                    builder.AddAttribute(70, "class", "sb-select-empty");
                     if (NoResultsTemplate is not null)
                     {
-                        __builder.AddContent(71, NoResultsTemplate);
+                        builder.AddContent(71, NoResultsTemplate);
                     }
                     else
                     {
-                        __builder.OpenElement(72, "span");
-                        __builder.AddContent(73, NoResultsText ?? L["NoResultsFound"].Value);
-                        __builder.CloseElement();
+                        builder.OpenElement(72, "span");
+                        builder.AddContent(73, NoResultsText ?? L["NoResultsFound"].Value);
+                        builder.CloseElement();
                     }
-                    __builder.CloseElement();
+                    builder.CloseElement();
                 }
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.CloseElement();
+                builder.CloseElement();
             }
-            __builder.CloseElement();
+            builder.CloseElement();
         }
 
         // ─── DISPOSE ─────────────────────────────────────────────────────────
