@@ -122,7 +122,7 @@ public class SbRadio<TValue> : ComponentBase
     /// </summary>
     private string? EffectiveHelperText => !string.IsNullOrEmpty(HelperText) ? HelperText : GetAdditionalAttribute("helpertext") ?? GetAdditionalAttribute("HelperText");
 
-    private System.Collections.Generic.IReadOnlyDictionary<string, object>? InputAttributes
+    private IReadOnlyDictionary<string, object>? InputAttributes
     {
         get
         {
@@ -130,7 +130,7 @@ public class SbRadio<TValue> : ComponentBase
                 return null;
 
             // Create a copy and remove helpertext attributes
-            var attrs = new System.Collections.Generic.Dictionary<string, object>(AdditionalAttributes);
+            var attrs = new Dictionary<string, object>(AdditionalAttributes);
             // Any casing is removed, as GetAdditionalAttribute matches any casing.
             foreach (var key in attrs.Keys.Where(k => string.Equals(k, "helpertext", System.StringComparison.OrdinalIgnoreCase)).ToList())
                 attrs.Remove(key);

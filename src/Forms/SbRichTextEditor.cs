@@ -21,9 +21,9 @@ namespace ValdeRa.VelneNix.Components.Forms;
 
 public partial class SbRichTextEditor
 {
-    private System.Collections.Generic.Dictionary<string, object?> _activeFormats = new System.Collections.Generic.Dictionary<string, object?>();
+    private Dictionary<string, object?> _activeFormats = new Dictionary<string, object?>();
 
-    private System.Collections.Generic.Dictionary<string, Contracts.Editors.RteToolbarContributedItem> _contributedItemsMap = new();
+    private Dictionary<string, RteToolbarContributedItem> _contributedItemsMap = new();
     
     [Parameter]
     public string? Value
@@ -248,7 +248,7 @@ public partial class SbRichTextEditor
     private bool _previousRightToLeft;
     private SbPasteCleanupOptions? _previousPasteCleanupOptions;
     private IRteToolbarService? _toolbarService;
-    private List<Contracts.Editors.RteToolbarContributedItem>? _contributedToolbarItems;
+    private List<RteToolbarContributedItem>? _contributedToolbarItems;
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
@@ -277,11 +277,11 @@ public partial class SbRichTextEditor
         if (_toolbarService != null)
         {
             _contributedToolbarItems = await _toolbarService.GetToolbarItemsAsync(_editorId, IncludeDefaultToolbarItems);
-            System.Collections.Generic.List<RteToolbarContributedItem> list = await _toolbarService.GetContributedItemsAsync(_editorId);
+            List<RteToolbarContributedItem> contributedItems = await _toolbarService.GetContributedItemsAsync(_editorId);
             // Only items with a click handler go into the map; other contributed items fall
             // through to the built-in format handling. ToDictionary throws if two of them share an
             // Id.
-            _contributedItemsMap = list.Where((RteToolbarContributedItem item) => item.OnClickAsync != null).ToDictionary((RteToolbarContributedItem item) => item.Id, (RteToolbarContributedItem item) => item);
+            _contributedItemsMap = contributedItems.Where(item => item.OnClickAsync != null).ToDictionary(item => item.Id, item => item);
         }
     }
 
@@ -351,7 +351,7 @@ public partial class SbRichTextEditor
             Direction = (EffectiveRightToLeft ? "rtl" : "ltr"),
             PasteCleanup = (PasteCleanupOptions ?? SbPasteCleanupOptions.Default)
         };
-        _dotNetRef = DotNetObjectReference.Create<SbRichTextEditor>(this);
+        _dotNetRef = DotNetObjectReference.Create(this);
         _editorId = await _editorInterop.InitializeEditorAsync(_editorContainer, _dotNetRef, options);
         if (string.IsNullOrEmpty(_editorId)) {
             return;
@@ -387,7 +387,7 @@ public partial class SbRichTextEditor
         if (UseToolbarContributors && _contributedToolbarItems != null && _contributedToolbarItems.Count > 0) {
             return _contributedToolbarItems;
         }
-        return new System.Collections.Generic.List<SbEditorToolbarItem>
+        return new List<SbEditorToolbarItem>
         {
             SbEditorToolbarItem.Undo,
             SbEditorToolbarItem.Redo,
@@ -459,7 +459,7 @@ public partial class SbRichTextEditor
             return;
         }
         string text = await _editorInterop.GetSelectionTextAsync(_editorId);
-        System.Collections.Generic.Dictionary<string, object?> formats = await _editorInterop.GetFormatAsync(_editorId);
+        Dictionary<string, object?> formats = await _editorInterop.GetFormatAsync(_editorId);
         _linkHasSelection = !string.IsNullOrEmpty(text);
         _linkSelectionText = text ?? "";
         // A bare "true" for the link format means a link is active without a known URL, so the
@@ -615,31 +615,31 @@ public partial class SbRichTextEditor
             return;
         }
         string value = e.Value?.ToString();
-        object value2;
+        object formatValue;
         switch (value)
         {
             default:
-                if (int.TryParse(value, out var result))
+                if (int.TryParse(value, out var number))
                 {
-                    value2 = result;
+                    formatValue = number;
                 }
                 else
                 {
-                    value2 = value;
+                    formatValue = value;
                 }
 
                 break;
             case "":
             case "false":
             case "False":
-                value2 = false;
+                formatValue = false;
                 break;
             case "true":
             case "True":
-                value2 = true;
+                formatValue = true;
                 break;
         }
-        await _editorInterop.FormatAsync(_editorId, format!, value2);
+        await _editorInterop.FormatAsync(_editorId, format!, formatValue);
     }
 
     private string GetOptionLabel(SbEditorToolbarOption option) {
@@ -670,11 +670,11 @@ public partial class SbRichTextEditor
                 _ => value
             };
         }
-        if (value is bool)
+        if (value is bool isActive)
         {
-            return (bool)value;
+            return isActive;
         }
-        return (!(value is string) || !string.IsNullOrEmpty(value as string));
+        return value is not string text || !string.IsNullOrEmpty(text);
     }
 
     private string GetSelectFormatValue(SbEditorToolbarItem item)
@@ -685,31 +685,30 @@ public partial class SbRichTextEditor
         // ToString gives "2" or "True" to match the option values rather than the JSON text.
         if (!_activeFormats.TryGetValue(item.Format, out var value))
             return GetSelectFormatValueDefault(item, null);
-        if (value is JsonElement)
+        if (value is JsonElement jsonEl)
         {
-            JsonElement jsonEl = (JsonElement)value;
-            object? obj;
+            object? unwrapped;
             switch (jsonEl.ValueKind)
             {
                 case JsonValueKind.False:
-                    obj = false;
+                    unwrapped = false;
                     break;
                 case JsonValueKind.True:
-                    obj = true;
+                    unwrapped = true;
                     break;
                 case JsonValueKind.String:
-                    obj = jsonEl.GetString();
+                    unwrapped = jsonEl.GetString();
                     break;
                 case JsonValueKind.Number:
                     // Integers are kept as int so that 2 renders as "2" and not "2.0"-style double
                     // text; other numbers fall back to double.
-                    obj = ((!jsonEl.TryGetInt32(out var value2)) ? ((object)jsonEl.GetDouble()) : ((object)value2));
+                    unwrapped = jsonEl.TryGetInt32(out var number) ? number : (object)jsonEl.GetDouble();
                     break;
                 default:
-                    obj = value;
+                    unwrapped = value;
                     break;
             }
-            value = obj;
+            value = unwrapped;
         }
         return GetSelectFormatValueDefault(item, value);
     }
@@ -719,19 +718,13 @@ public partial class SbRichTextEditor
     /// header. In right-to-left layout an unset alignment shows as "right".
     /// </summary>
     private string GetSelectFormatValueDefault(SbEditorToolbarItem item, object? value) {
-        string arg;
-        if (value != null) {
-            arg = (value.ToString() ?? "");
-        } else {
-            arg = "";
-        }
-        string text = arg;
+        string text = value?.ToString() ?? "";
         if (item.Id == "align") {
-            bool flag = string.IsNullOrEmpty(text) || text == "False";
-            if (flag && EffectiveRightToLeft) {
+            bool isUnset = string.IsNullOrEmpty(text) || text == "False";
+            if (isUnset && EffectiveRightToLeft) {
                 return "right";
             }
-            if (flag) {
+            if (isUnset) {
                 return "False";
             }
         }
@@ -772,7 +765,7 @@ public partial class SbRichTextEditor
         _charCount = text?.Length ?? 0;
         // Words are runs split only on space, LF and CR; tabs and other whitespace do not separate
         // words. Example: "a b\r\nc" gives 3 words and a character count of 6.
-        _wordCount = (string.IsNullOrWhiteSpace(text) ? 0 : text.Split(new char[3] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries).Length);
+        _wordCount = (string.IsNullOrWhiteSpace(text) ? 0 : text.Split(new[] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries).Length);
         await ValueChanged.InvokeAsync(Value);
         await OnChange.InvokeAsync(Value);
         StateHasChanged();
@@ -845,20 +838,20 @@ public partial class SbRichTextEditor
     }
 
     private string GetContainerClass() {
-        System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string> { "sb-editor" };
+        var classes = new List<string> { "sb-editor" };
         if (Disabled) {
-            list.Add("sb-editor--disabled");
+            classes.Add("sb-editor--disabled");
         }
         if (ReadOnly) {
-            list.Add("sb-editor--readonly");
+            classes.Add("sb-editor--readonly");
         }
         if (EffectiveRightToLeft) {
-            list.Add("sb-editor--rtl");
+            classes.Add("sb-editor--rtl");
         }
         if (!string.IsNullOrEmpty(Class)) {
-            list.Add(Class);
+            classes.Add(Class);
         }
-        return string.Join(" ", list);
+        return string.Join(" ", classes);
     }
 
     /// <summary>

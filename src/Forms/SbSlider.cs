@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using System.Globalization;
@@ -86,49 +87,49 @@ namespace ValdeRa.VelneNix.Components.Forms
 
         // ─── LIFECYCLE ───────────────────────────────────────────────────────
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", CssClass);
-            __builder.AddAttribute(2, "style", Style);
-            __builder.AddAttribute(3, "dir", _isRtl ? "rtl" : "ltr");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", CssClass);
+            builder.AddAttribute(2, "style", Style);
+            builder.AddAttribute(3, "dir", _isRtl ? "rtl" : "ltr");
 
-            __builder.OpenElement(4, "div");
-            __builder.AddAttribute(5, "class", "sb-slider__track-container");
-            __builder.AddElementReferenceCapture(6, element => _trackRef = element);
-            __builder.AddMarkupContent(7, "<div class=\"sb-slider__track\"></div>");
+            builder.OpenElement(4, "div");
+            builder.AddAttribute(5, "class", "sb-slider__track-container");
+            builder.AddElementReferenceCapture(6, element => _trackRef = element);
+            builder.AddMarkupContent(7, "<div class=\"sb-slider__track\"></div>");
 
-            __builder.OpenElement(8, "div");
-            __builder.AddAttribute(9, "class", "sb-slider__fill");
-            __builder.AddAttribute(10, "style", "width: " + FillPercentageCss + "%;");
-            __builder.CloseElement();
+            builder.OpenElement(8, "div");
+            builder.AddAttribute(9, "class", "sb-slider__fill");
+            builder.AddAttribute(10, "style", "width: " + FillPercentageCss + "%;");
+            builder.CloseElement();
 
-            __builder.OpenElement(11, "div");
-            __builder.AddAttribute(12, "class", "sb-slider__thumb");
-            __builder.AddAttribute(13, "id", Id);
+            builder.OpenElement(11, "div");
+            builder.AddAttribute(12, "class", "sb-slider__thumb");
+            builder.AddAttribute(13, "id", Id);
             // Logical inset follows the dir attribute, so in RTL the thumb is measured from the
             // right edge without extra math.
-            __builder.AddAttribute(14, "style", "inset-inline-start: " + FillPercentageCss + "%;");
-            __builder.AddAttribute(15, "tabindex", "0");
-            __builder.AddAttribute(16, "role", "slider");
+            builder.AddAttribute(14, "style", "inset-inline-start: " + FillPercentageCss + "%;");
+            builder.AddAttribute(15, "tabindex", "0");
+            builder.AddAttribute(16, "role", "slider");
             // The ARIA values are written as doubles converted from TNumber.
-            __builder.AddAttribute(17, "aria-valuenow", (object)CurrentValueDouble);
-            __builder.AddAttribute(18, "aria-valuemin", (object)MinDouble);
-            __builder.AddAttribute(19, "aria-valuemax", (object)MaxDouble);
-            __builder.AddAttribute(20, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
-            __builder.CloseElement();
+            builder.AddAttribute(17, "aria-valuenow", CurrentValueDouble);
+            builder.AddAttribute(18, "aria-valuemin", MinDouble);
+            builder.AddAttribute(19, "aria-valuemax", MaxDouble);
+            builder.AddAttribute(20, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
+            builder.CloseElement();
 
-            __builder.CloseElement();
+            builder.CloseElement();
 
             if (ShowValue)
             {
-                __builder.OpenElement(21, "span");
-                __builder.AddAttribute(22, "class", "sb-slider__value");
-                __builder.AddContent(23, FormatValue(Value));
-                __builder.CloseElement();
+                builder.OpenElement(21, "span");
+                builder.AddAttribute(22, "class", "sb-slider__value");
+                builder.AddContent(23, FormatValue(Value));
+                builder.CloseElement();
             }
 
-            __builder.CloseElement();
+            builder.CloseElement();
         }
 
         private async Task HandleTrackClick(MouseEventArgs args)

@@ -83,7 +83,7 @@ public class SbTextArea : ComponentBase
         builder.AddAttribute(15, "readonly", ReadOnly);
         // Rows is passed as given, with no clamp, so zero or a negative number reaches the markup
         // as it stands.
-        builder.AddAttribute(16, "rows", (object)Rows);
+        builder.AddAttribute(16, "rows", Rows);
         builder.AddAttribute(17, "maxlength", (object?)MaxLength);
         builder.AddAttribute(18, "aria-invalid", Error ? "true" : null);
         builder.AddAttribute(19, "aria-describedby", AriaDescribedBy);
@@ -116,7 +116,7 @@ public class SbTextArea : ComponentBase
         {
             builder.OpenElement(31, "div");
             builder.AddAttribute(32, "class", "sb-textarea__counter");
-            builder.AddContent(33, (object)(Value?.Length ?? 0));
+            builder.AddContent(33, Value?.Length ?? 0);
             builder.AddContent(34, " / ");
             builder.AddContent(35, (object?)MaxLength);
             builder.CloseElement();
