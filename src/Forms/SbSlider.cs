@@ -261,7 +261,7 @@ namespace ValdeRa.VelneNix.Components.Forms
                 try
                 {
                     // Invoke the cleanup function to remove event listeners
-                    await _cleanupFunction.InvokeVoidAsync("apply"); // applies cleanup from returned object
+                    await _cleanupFunction.InvokeVoidAsync("apply"); // calls the returned cleanup function
                     await _cleanupFunction.DisposeAsync();
                 }
                 catch { }
